@@ -1,0 +1,15 @@
+namespace DarkQuestSilverlight
+{
+    /// <summary>
+    /// Matches CheckpointDataIntId for 0 to 2 and adds Gold 3, so Count is 4.
+    /// </summary>
+    public enum CheckpointExpansionPackDataIntId : ushort
+    {
+        LuckyStarReward = 0,
+        AzkallorInterventions,
+        LevelScore,
+        Gold,
+        Count,
+    }
+
+}

@@ -1,0 +1,20 @@
+namespace DarkQuestSilverlight
+{
+	/// <summary>
+	/// Modifier to one attribute, tagged with the owning object's instance id.
+	/// </summary>
+	public struct StatisticModifier
+	{
+		public uint Owner;
+		public AttributeId AttributeId;
+		public ValueModifier Value;
+
+		public StatisticModifier(uint owner, AttributeId id, ValueModifier value)
+		{
+			Owner = owner;
+			AttributeId = id;
+			Value = value;
+		}
+	}
+
+}
