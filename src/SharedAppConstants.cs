@@ -1,5 +1,3 @@
-using Tutorial.Core;
-
 public static class SharedAppConstants
 {
     /// <summary>

@@ -13,5 +13,7 @@ namespace DarkQuestSilverlight
         DungeonAmbient3 = 5,
         RandomDungeonAmbient = 6,
         Count = 7,
+        // The title music takes the Town slot, the one table slot that nothing else fills.
+        Title = Town,
     }
 }

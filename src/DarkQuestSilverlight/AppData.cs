@@ -8,38 +8,6 @@ using Sce.PlayStation.Core;
 
 namespace DarkQuestSilverlight
 {
-	public enum HardwareSettings
-	{
-		PS3,
-		PSVita,
-		PC
-	}
-
-	/// <summary>
-	/// There are major areas that the game can be in. the transitions between them
-	/// is loading data baring some interface progress bar, or loading a tiny amount
-	/// of data for that specific area
-	/// </summary>
-	public enum AppState
-	{
-		None,
-		LanguagePicking,
-		SplashScreen,
-		AccountImportScreen,
-		MainMenu,
-		CharacterSelect,
-		InAction,
-		CutScene,
-		LoadingAction,
-		CutSceneToAction,
-		RetrieveCheckpoint,
-		EditorChooseAdventure,
-		Editor,
-		Settings,
-		Debug,
-		ModuleSelect
-	}
-	
 	public enum InGameState
 	{
 		General,

@@ -1004,6 +1004,11 @@ namespace DarkQuestSilverlight
         {
             variablesOutput = null;
             resultOutput = FunctionResultId.Unknown;
+
+            AppData.Session.Data.ActiveMapObject = ( MapObject )variablesInput.ObjectSlot1;
+            AppData.Session.Data.ActiveMapObjectMovementPath = ( List<GridCell> )variablesInput.ObjectSlot2;
+            AppData.Session.Data.MovementWaypointIndex = variablesInput.Int1;
+            AppData.Session.State = InGameStateId.MoveMonster;
         }
 
         public void GainPartyExperience( Variables variablesInput, FunctionResultId resultInput, out Variables variablesOutput, out FunctionResultId resultOutput )

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using DarkQuestSilverlight.Controls;
-using DarkQuestSilverlight.Network;
 
 namespace DarkQuestSilverlight
 {
@@ -2852,12 +2851,12 @@ namespace DarkQuestSilverlight
 			return result;
 		}
 
-		public static FunctionResultId FindAStarPathBetweenTiles(MapArea mapArea, MapObject travellingUnit, GridCell start, GridCell end, bool allowDiagonals, int maxMovements, bool ignoreDynamicObjects, out List<PathFinderNode> finalPath, bool capToTravelUnitMoves)
+		public static FunctionResultId FindAStarPathBetweenTiles(MapArea mapArea, MapObject travellingUnit, GridCell start, GridCell end, bool allowDiagonals, int maxMovements, bool ignoreDynamicObjects, out List<PathFinderNode> finalPath, bool capToTravelUnitMoves = false)
 		{
 			return FindAStarPathBetweenTiles(mapArea, travellingUnit, start, end, allowDiagonals, maxMovements, ignoreDynamicObjects, true, out finalPath, capToTravelUnitMoves, false);
 		}
 
-		public static FunctionResultId FindAStarPathBetweenTiles(MapArea mapArea, MapObject travellingUnit, GridCell start, GridCell end, bool allowDiagonals, int maxMovements, bool ignoreDynamicObjects, bool ignoreFriendlyUnits, out List<PathFinderNode> finalPath, bool capToTravelUnitMoves)
+		public static FunctionResultId FindAStarPathBetweenTiles(MapArea mapArea, MapObject travellingUnit, GridCell start, GridCell end, bool allowDiagonals, int maxMovements, bool ignoreDynamicObjects, bool ignoreFriendlyUnits, out List<PathFinderNode> finalPath, bool capToTravelUnitMoves = false)
 		{
 			return FindAStarPathBetweenTiles(mapArea, travellingUnit, start, end, allowDiagonals, maxMovements, ignoreDynamicObjects, ignoreFriendlyUnits, out finalPath, capToTravelUnitMoves, false);
 		}

@@ -9,5 +9,7 @@ namespace DarkQuestSilverlight
         Hero = 1,
         FriendlyHero = 2,
         Neutral = 3,
+        Normal = 4,
+        Goblin = 5,
     }
 }

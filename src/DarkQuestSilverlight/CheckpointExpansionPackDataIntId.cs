@@ -10,6 +10,11 @@ namespace DarkQuestSilverlight
         LevelScore,
         Gold,
         Count,
+        // The names SaveLiveDataToVariables stores under; the loader reads them back as above.
+        ChallengesCompleted = AzkallorInterventions,
+        LuckyStarsFound = LuckyStarReward,
+        Score = LevelScore,
+        PartyGold = Gold,
     }
 
 }

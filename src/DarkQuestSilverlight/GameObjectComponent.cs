@@ -59,10 +59,10 @@ namespace DarkQuestSilverlight
         public string ImageTriggered;
 
         /// <summary>
-        /// Null until the object is placed on the grid.
+        /// (0,0) until the object is placed on the grid.
         /// </summary>
-        public GridCell Position = null;
-        public GridCell LastPosition = null;
+        public GridCell Position = new GridCell();
+        public GridCell LastPosition = new GridCell();
         /// <summary>
         /// Footprint in cells; the default is a single cell.
         /// </summary>

@@ -1,7 +1,7 @@
 namespace DarkQuestSilverlight
 {
     /// <summary>
-    /// Byte-backed option keys 0 to 8, with no Count entry.
+    /// Byte-backed option keys 0 to 12, with no Count entry.
     /// </summary>
     public enum GameSettingsOptionId : byte
     {
@@ -14,5 +14,9 @@ namespace DarkQuestSilverlight
         AutoCamera = 6,
         ShowPathBeforeMoving = 7,
         ShowPathRadius = 8,
+        ShowWelcomeSplash = 9,
+        ReignOfChaos = 10,
+        ShowEnemyStatus = 11,
+        PlayConfirmationSpeech = 12,
     }
 }

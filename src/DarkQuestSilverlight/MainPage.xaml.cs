@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using CyroRix;
 using DarkQuestSilverlight.Controls;
-using DarkQuestSilverlight.Helpers;
 
 namespace DarkQuestSilverlight
 {

@@ -26,5 +26,7 @@ namespace DarkQuestSilverlight
         Trigger = 21,
         ItemTrigger = 22,
         Spell = 23,
+        Unknown = 24,
+        Enviroment = 25,
     }
 }

@@ -1,12 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.IO.Compression;
-using Tutorial.Core;
 using DarkQuestSilverlight.Controls;
 
 namespace DarkQuestSilverlight

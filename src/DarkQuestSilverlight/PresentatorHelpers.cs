@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using System.Windows.Media.Imaging;
 using System.IO.Compression;
-using Tutorial.Core;
 using Sce.PlayStation.Core.Graphics;
 
 namespace DarkQuestSilverlight

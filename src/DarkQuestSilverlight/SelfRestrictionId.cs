@@ -12,5 +12,10 @@ namespace DarkQuestSilverlight
         CastSpells = 4,
         All = 5,
         Count = 6,
+        // Other names for the same slots, used by the ability checks.
+        Stop = All,
+        Immobilized = Movement,
+        Disarmed = Attacking,
+        Silenced = CastSpells,
     }
 }

@@ -3,7 +3,9 @@ namespace DarkQuestSilverlight
 	public enum TemporaryStatEffectUsageId
 	{
 		Standard,
-		OnAttributeUsage
+		OnAttributeUsage,
+		None,
+		OnSpellCast
 	}
 	public class TemporaryStatEffectData
 	{

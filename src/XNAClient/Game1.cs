@@ -13,7 +13,7 @@ namespace XNAClient
 
 	using DarkQuestSilverlight;
 	using DarkQuestSilverlight.Controls;
-	using DarkQuestSilverlight.PresentatorHelpers;
+	using static DarkQuestSilverlight.PresentatorHelpers;
 
 	using DarkQuestVITA;
 

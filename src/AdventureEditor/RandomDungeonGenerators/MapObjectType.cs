@@ -30,5 +30,7 @@ namespace AdventureEditor.RandomDungeonGenerators
         Trigger = 21,
         ItemTrigger = 22,
         Spell = 23,
+        Unknown = 24,
+        Enviroment = 25,
     }
 }

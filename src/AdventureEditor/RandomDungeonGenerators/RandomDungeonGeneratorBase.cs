@@ -504,11 +504,11 @@ namespace AdventureEditor.RandomDungeonGenerators
             }
             return false;
         }
-        protected void SetTilesAt(int x, int y, int repeatWidth, int repeatHeight, int objectWidth, int objectHeight, RandomFamilyTileId id, bool outLineOnly)
+        protected void SetTilesAt(int x, int y, int repeatWidth, int repeatHeight, int objectWidth, int objectHeight, RandomFamilyTileId id, bool outLineOnly = false)
         {
             SetTilesAt(x, y, repeatWidth, repeatHeight, objectWidth, objectHeight, id, RandomSpecificTileId.None, DungeonGeneratorDirectionId.Unknown, outLineOnly, null);
         }
-        protected void SetTilesAt(int x, int y, int repeatWidth, int repeatHeight, int objectWidth, int objectHeight, RandomFamilyTileId id, RandomSpecificTileId specificTileId, DungeonGeneratorDirectionId roomDirection, bool outLineOnly)
+        protected void SetTilesAt(int x, int y, int repeatWidth, int repeatHeight, int objectWidth, int objectHeight, RandomFamilyTileId id, RandomSpecificTileId specificTileId, DungeonGeneratorDirectionId roomDirection = DungeonGeneratorDirectionId.Unknown, bool outLineOnly = false)
         {
             SetTilesAt(x, y, repeatWidth, repeatHeight, objectWidth, objectHeight, id, specificTileId, roomDirection, outLineOnly, null);
         }
@@ -576,11 +576,11 @@ namespace AdventureEditor.RandomDungeonGenerators
         {
             SetTilesAt(x, y, repeatWidth, repeatHeight, 1, 1, id, RandomSpecificTileId.None, roomDirection, outLineOnly, null);
         }
-        protected void SetTilesAt(int x, int y, int repeatWidth, int repeatHeight, RandomFamilyTileId id, bool outLineOnly)
+        protected void SetTilesAt(int x, int y, int repeatWidth, int repeatHeight, RandomFamilyTileId id, bool outLineOnly = false)
         {
             SetTilesAt(x, y, repeatWidth, repeatHeight, 1, 1, id, RandomSpecificTileId.None, DungeonGeneratorDirectionId.Unknown, outLineOnly, null);
         }
-        protected void SetTilesAt(int x, int y, int repeatWidth, int repeatHeight, RandomFamilyTileId id, RandomSpecificTileId specificId, bool outLineOnly)
+        protected void SetTilesAt(int x, int y, int repeatWidth, int repeatHeight, RandomFamilyTileId id, RandomSpecificTileId specificId, bool outLineOnly = false)
         {
             SetTilesAt(x, y, repeatWidth, repeatHeight, 1, 1, id, specificId, DungeonGeneratorDirectionId.Unknown, outLineOnly, null);
         }

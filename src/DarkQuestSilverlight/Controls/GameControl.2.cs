@@ -1,5 +1,4 @@
 using CyroRix;
-using DarkQuestSilverlight.Dialogues;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,9 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
-using TrxSilverlight;
-using SilverTiled;
-using TiledSharp;
 
 namespace DarkQuestSilverlight.Controls
 {

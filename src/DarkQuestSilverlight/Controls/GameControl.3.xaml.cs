@@ -1,4 +1,3 @@
-using LibGameScript;
 using System;
 using System.Collections.Generic;
 using System.Windows;

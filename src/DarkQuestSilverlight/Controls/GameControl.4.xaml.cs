@@ -1,12 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Environment;
 using Sce.PlayStation.Core.Input;
-using System.Windows.Controls.Primitives;
-using System.Windows.Resources;
 using DarkQuestVITA;
 using DarkQuestSilverlight;
 

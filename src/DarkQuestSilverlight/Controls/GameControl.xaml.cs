@@ -2,7 +2,6 @@
 
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Security.Cryptography;
@@ -22,18 +21,9 @@ using Sce.PlayStation.Core.Environment;
 using Sce.PlayStation.HighLevel.UI;
 #endif
 
-#if SILVERLIGHT
-#else
-using ai.pathfinder.demo.combat.graph;
-#endif
-
 using DarkQuestSilverlight;
 #if !SILVERLIGHT
 using System.Drawing;
-using DarkQuest.Types;
-using DarkQuest.SceneGraph;
-using DarkQuest.Helpers;
-using DarkQuest.AI;
 using Sce.PlayStation.Core.Input;
 using Sce.PlayStation.Core.Audio;
 
@@ -338,8 +328,8 @@ namespace DarkQuestSilverlight.Controls
         #endregion
 
         #region dot path
-        GridCell DotPathStartPoint = null;
-        public GridCell DotPathEndPoint = null;
+        GridCell DotPathStartPoint = new GridCell();
+        public GridCell DotPathEndPoint = new GridCell();
         MapObject DotPathTraveller = null;
         #endregion
 
@@ -406,7 +396,7 @@ namespace DarkQuestSilverlight.Controls
         /// The last grid cell checked for walking movement as if the grid cell is the same then there's
         /// no point in even checking for walking at all. Past 60 FPS this can get pretty spammy
         /// </summary>
-        GridCell LastGridCellCheckedForWalking = null;
+        GridCell LastGridCellCheckedForWalking = new GridCell();
 
         /// <summary>
         /// How many times has the last count of movementtiles been equal to zero.. 

@@ -1,38 +1,19 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Diagnostics;
 using Sce.PlayStation.Core.Graphics;
 using Sce.PlayStation.HighLevel.UI;
-using DarkQuestSilverlight.Classes.Code;
-using System.Windows.Threading;
-using DarkQuestSilverlight.Classes.Code.Managers;
-using DarkQuestSilverlight.Classes.Code.Managers.CharacterSelectionManager;
-using DarkQuestSilverlight.Classes.Code.Managers.MapManager;
-using DarkQuestSilverlight.Classes.Code.Managers.IAPManager;
-using DarkQuestSilverlight.Classes;
-using DarkQuestSilverlight.Classes.Code.Managers.ActionsManager;
-using DarkQuestSilverlight.Classes.Code.Managers.InputManager;
-using DarkQuestSilverlight.Classes.Code.Managers.MouseControls;
-using DarkQuestSilverlight.Classes.Code.Managers.KeyboardControl;
-using DarkQuestSilverlight.Classes.Code.Managers.AudioManager;
-using DarkQuestSilverlight.Classes.Code.Managers.PlayerInputManager;
-using DarkQuestSilverlight.Classes.Code.Interfaces;
-using DarkQuestSilverlight.Classes.Code.Managers.NetworkManager;
-using DarkQuestSilverlight.Classes.Code.Data;
-using DarkQuestSilverlight.Classes.Code.Managers.EncyclopediaManager;
-using DarkQuestSilverlight.Classes.Code.Managers.AI;
-using DarkQuestSilverlight.Classes.Code.Managers.SpeechPlayerManager;
 using System.Resources;
-using System.Windows.Resources;
 
 namespace DarkQuestSilverlight.Controls
 {
     public partial class GameControl : System.Windows.Controls.UserControl, IUpdateVisuals
     {
+        private bool _contentLoaded;
+
         /// <summary>
         /// Loads the XAML layout once and binds each named element to its field. The _contentLoaded
         /// guard makes repeat calls return at once, so the layout is never loaded twice. FindName

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using CyroRix;
-using SyriVioGame;
 using Sce.PlayStation.HighLevel.UI;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Audio;

@@ -2,18 +2,12 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Color = System.Windows.Controls.Color;
 using System.Windows.Media.Effects;
 using System.Collections.Generic;
 using DarkQuestSilverlight;
-using DarkQuestSilverlight.Scripts.Presentators;
-using DarkQuestSilverlight.Scripts.Presentators.AnimPresentators;
-using DarkQuestSilverlight.Scripts.Parsers;
-using DarkQuestSilverlight.Scripts;
-using DarkQuestSilverlight.Scripts.Objects;
-using CyroRix.Base;
 using XNAClient;
 using CyroRix;
-using CyroRix.Core;
 
 namespace DarkQuestSilverlight.Controls
 {

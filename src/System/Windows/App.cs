@@ -1,6 +1,6 @@
 namespace System.Windows
 {
-	public class App
+	public class App : Application
 	{
 		public DarkQuestSilverlight.MainPage MainPage = new DarkQuestSilverlight.MainPage();
 

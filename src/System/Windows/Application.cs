@@ -9,6 +9,7 @@ using System.Globalization;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using XNAClient;
+using Color = System.Windows.Controls.Color;
 
 namespace System.Windows
 {

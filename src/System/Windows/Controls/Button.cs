@@ -1,3 +1,5 @@
+using System.Windows.Input;
+
 namespace System.Windows.Controls
 {
     /// <summary>

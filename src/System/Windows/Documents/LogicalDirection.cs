@@ -1,0 +1,8 @@
+namespace System.Windows.Documents
+{
+	public enum LogicalDirection
+	{
+		Backward,
+		Forward
+	}
+}

@@ -1,0 +1,8 @@
+namespace System.Windows.Media.Animation
+{
+	public enum FillBehavior
+	{
+		HoldEnd,
+		Stop
+	}
+}
