@@ -520,7 +520,7 @@ namespace DarkQuestSilverlight.Controls
                             // name tag border, image.
                             Border health1 = unitInterface.Children[0] as Border;
                             Border nameTag2 = unitInterface.Children[1] as Border;
-                            Image image3 = unitInterface.Children[2] as Image;
+                            UIElement image3 = unitInterface.Children[2];
 
                             nameTag2.Visibility = Visibility.Collapsed;
                             image3.Visibility = Visibility.Collapsed;
