@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using DarkQuestSilverlight;
+using DarkQuestSilverlight.Controls;
 using DarkQuestVITA;
 using Sce.PlayStation.Core.Environment;
 using Sce.PlayStation.Core.Input;
@@ -19,7 +21,7 @@ namespace DarkQuestVITA.Tests
     /// </summary>
     public static class GameDriver
     {
-        static bool booted;
+        static bool booted, pastTitle;
 
         public static MainPage Page { get { return App.Singleton.MainPage; } }
 
@@ -56,15 +58,109 @@ namespace DarkQuestVITA.Tests
             Frames(5);
         }
 
-        /// <summary>Boots and touches the title screen, then waits for the main menu.</summary>
+        /// <summary>Boots and touches the title screen, then waits for the main menu; once past the
+        /// title, returns to the main menu from wherever the game is (ReturnToMainMenu).</summary>
         public static void ToMainMenu()
         {
             Boot();
+            if (pastTitle)
+            {
+                ReturnToMainMenu();
+                return;
+            }
             if (AppData.State != AppState.MainMenu || Page.MainMenuControl.Visibility != Visibility.Visible)
             {
                 Tap(480, 272);
                 RunUntil(() => AppData.State == AppState.MainMenu && Page.MainMenuControl.DefaultButtonsPanel.Opacity >= 1, 30, "main menu");
             }
+            pastTitle = true;
+        }
+
+        /// <summary>True when no fade, load or save is running and the screen takes touches.</summary>
+        public static bool Settled
+        {
+            get
+            {
+                return PresentationData.State == PresentationStateId.None && Page.BlackScreen.Visibility == Visibility.Collapsed
+                    && !StateSaveLoading.IsSaving && (AppData.State != AppState.Game || AppData.Session.State != InGameStateId.LoadCheckpoint);
+            }
+        }
+
+        /// <summary>
+        /// Brings the game to the main menu's default buttons from wherever the last test left it:
+        /// a game or a cutscene (pause panel, quit to menu), the pause panel, the save slots or the
+        /// delete confirmation, the credits slide.
+        /// </summary>
+        public static void ReturnToMainMenu()
+        {
+            if (!pastTitle)
+            {
+                ToMainMenu();
+                return;
+            }
+            RunUntil(() => Settled && (Page.pauseGrid.Visibility == Visibility.Collapsed || Page.Animator.LerpValue >= 1), 30, "the screen to settle");
+            var menu = Page.MainMenuControl;
+            if (AppData.State == AppState.Game || AppData.State == AppState.Cutscene)
+            {
+                if (Page.pauseGrid.Visibility == Visibility.Collapsed) TapElement("MainMenuButton");
+                RunUntil(() => Page.Animator.LerpValue >= 1, 10, "the pause panel");
+                TapElement("quitToMenuButton");
+                RunUntil(() => AppData.State == AppState.MainMenu && Settled, 30, "quit to menu");
+            }
+            else if (Page.pauseGrid.Visibility == Visibility.Visible)
+                TapElement("resumeGameButton");
+            RunUntil(() => Page.pauseGrid.Visibility == Visibility.Collapsed, 10, "the pause panel to close");
+            if (menu.MenuState == MainMenuStatusId.ConfirmDeleteSave) TapElement("NoDeleteSaveButton");
+            if (menu.MenuState == MainMenuStatusId.ContinueStartNewGame)
+            {
+                RunUntil(() => menu.GridContinueSlotsScreen.Opacity >= 1, 10, "the save slots");
+                TapElement("goBackFromSaveSlots");
+            }
+            if (menu.CreditsPanel.Visibility == Visibility.Visible)
+            {
+                TapElement("CloseOptionsbutton");
+                RunUntil(() => menu.CreditsPanel.Visibility == Visibility.Collapsed, 10, "the credits to close");
+            }
+            RunUntil(() => menu.MenuState == MainMenuStatusId.DefaultButtons && menu.DefaultButtonsPanel.Opacity >= 1, 10, "the main menu buttons");
+        }
+
+        /// <summary>The save file of slot 1-3 and its companions, under /Documents.</summary>
+        public static string SlotFile(int slot, string suffix = "")
+        {
+            return "/Documents/checkpoint" + slot + ".bin" + suffix;
+        }
+
+        /// <summary>Deletes a slot's files and refreshes the slots, as the menu does on entry.</summary>
+        public static void ClearSlot(int slot)
+        {
+            foreach (var suffix in new[] { "", "_state", "_village", "_state_static" })
+                File.Delete(SlotFile(slot, suffix));
+            Page.MainMenuControl.UpdateSlotMenu();
+        }
+
+        /// <summary>From the main menu: Play, the save slots screen.</summary>
+        public static void OpenSaveSlots()
+        {
+            TapElement("PlayDemoText");
+            RunUntil(() => Page.MainMenuControl.GridContinueSlotsScreen.Opacity >= 1, 10, "the save slots");
+        }
+
+        /// <summary>Empties a slot, then by touches: Play, the slot, the hero intro, accept; waits for the dungeon.</summary>
+        public static void StartNewGame(int slot)
+        {
+            ReturnToMainMenu();
+            ClearSlot(slot);
+            OpenSaveSlots();
+            TapElement("ContinueGameText" + (slot - 1));
+            RunUntil(() => AppData.State == AppState.Cutscene && AppData.Cutscene == CutsceneId.HeroIntro && Settled, 20, "the hero intro");
+            TapElement("HeroIntroAccepText");
+            WaitForGame();
+        }
+
+        /// <summary>Waits until a loaded dungeon is on screen and takes touches.</summary>
+        public static void WaitForGame()
+        {
+            RunUntil(() => AppData.State == AppState.Game && Settled && AppData.Session.State != InGameStateId.FadingIn, 60, "the dungeon");
         }
 
         /// <summary>A finger down at (x, y) in screen pixels for a frame, lifted, then gone.</summary>

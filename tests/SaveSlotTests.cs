@@ -1,0 +1,96 @@
+using System.IO;
+using System.Windows;
+using DarkQuestSilverlight;
+using Xunit;
+
+namespace DarkQuestVITA.Tests
+{
+    public class SaveSlotTests
+    {
+        static MainPage Page { get { return GameDriver.Page; } }
+
+        /// <summary>Writes a slot's checkpoint and "_village" save as the game writes them, then refreshes the slots.</summary>
+        static void WriteSave(int slot, bool inVillage, int gold)
+        {
+            GameDriver.ClearSlot(slot);
+            var save = new CheckpointData { SaveFileName = "checkpoint" + slot + ".bin", AdventureId = "DemoAdventure.xml", MapAreaId = "", IsInVillage = inVillage, Gold = gold };
+            save.Heroes.Add(new CheckpointHeroData { Id = "Barbarian", Health = 8 });
+            save.SaveToDisk();
+            save.SaveToDiskAfterVillage();
+            Page.MainMenuControl.UpdateSlotMenu();
+        }
+
+        [Fact]
+        public void NewGameInAnEmptySlotLoadsTheFirstDungeonAndWritesTheSlot()
+        {
+            GameDriver.StartNewGame(1);
+            var hero = AppData.Session.HeroRefs[0];
+            Assert.Equal("Barbarian", hero.Id);
+            Assert.Equal("DemoDungeon1", AppData.Session.Map.Id);
+            Assert.Equal(new GridCell(2, 2), hero.Position);
+            Assert.Contains(hero, AppData.Session.Map.Areas[0].MapObjects);
+            Assert.Equal(Visibility.Visible, Page.GameControl.Visibility);
+            Assert.True(File.Exists(GameDriver.SlotFile(1, "_village")));
+            var save = new CheckpointData { SaveFileName = "checkpoint1.bin" };
+            Assert.True(save.LoadFromDisk());
+            Assert.Equal("DemoAdventure.xml", save.AdventureId);
+            Assert.Equal("Barbarian", save.Heroes[0].Id);
+        }
+
+        [Fact]
+        public void ContinueLoadsTheDungeonFromItsStateSave()
+        {
+            GameDriver.StartNewGame(2);
+            // The autosave's state file, written with the hero moved on from the start location.
+            AppSupportFunctions.AlterPosition(AppData.Session.HeroRefs[0], new GridCell(4, 4));
+            StateSaveLoading.Save(AppData.Session.Map, "checkpoint2.bin_state");
+            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
+
+            GameDriver.ReturnToMainMenu();
+            GameDriver.OpenSaveSlots();
+            GameDriver.TapElement("ContinueGameText1");
+            GameDriver.WaitForGame();
+            Assert.Equal("Barbarian", AppData.Session.HeroRefs[0].Id);
+            Assert.Equal(new GridCell(4, 4), AppData.Session.HeroRefs[0].Position);
+            Assert.Equal("checkpoint2.bin", AppData.Checkpoint.SaveFileName);
+        }
+
+        [Fact]
+        public void ContinueASaveMadeInTheVillageOpensTheVillage()
+        {
+            GameDriver.ReturnToMainMenu();
+            WriteSave(3, true, 150);
+            GameDriver.OpenSaveSlots();
+            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.RunUntil(() => AppData.State == AppState.Cutscene && AppData.Cutscene == CutsceneId.Village && GameDriver.Settled, 20, "the village");
+            Assert.Equal(Visibility.Visible, Page.CutsceneControl.VillageScreen.Visibility);
+            Assert.Equal("Barbarian", AppData.Session.HeroRefs[0].Id);
+            Assert.Equal(150, AppData.Session.PartyGold);
+        }
+
+        [Fact]
+        public void DeleteAsksFirstThenNoKeepsTheSaveAndYesEmptiesTheSlot()
+        {
+            GameDriver.ReturnToMainMenu();
+            WriteSave(3, false, 0);
+            File.WriteAllText(GameDriver.SlotFile(3, "_state"), "");
+            GameDriver.OpenSaveSlots();
+            var menu = Page.MainMenuControl;
+
+            GameDriver.TapElement("DeleteSaveSlot3");
+            GameDriver.RunUntil(() => menu.DeleteConfirmScreen.Visibility == Visibility.Visible, 5, "the confirmation");
+            GameDriver.TapElement("NoDeleteSaveButton");
+            GameDriver.RunUntil(() => menu.ContinueStart2.Visibility == Visibility.Visible, 5, "the slots");
+            Assert.True(File.Exists(GameDriver.SlotFile(3)) && File.Exists(GameDriver.SlotFile(3, "_state")));
+            Assert.Equal(Visibility.Visible, menu.ContinueStart2.Children[2].Visibility);
+
+            GameDriver.TapElement("DeleteSaveSlot3");
+            GameDriver.RunUntil(() => menu.DeleteConfirmScreen.Visibility == Visibility.Visible, 5, "the confirmation");
+            GameDriver.TapElement("YesDeleteTextButton");
+            Assert.False(File.Exists(GameDriver.SlotFile(3)) || File.Exists(GameDriver.SlotFile(3, "_state")) || File.Exists(GameDriver.SlotFile(3, "_village")));
+            GameDriver.RunUntil(() => menu.ContinueStart2.Visibility == Visibility.Visible, 5, "the slots");
+            Assert.Equal(Visibility.Visible, menu.ContinueStart2.Children[1].Visibility);
+            Assert.Equal(Visibility.Collapsed, menu.ContinueStart2.Children[2].Visibility);
+        }
+    }
+}
