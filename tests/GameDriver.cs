@@ -88,8 +88,8 @@ namespace DarkQuestVITA.Tests
 
         /// <summary>
         /// Brings the game to the main menu's default buttons from wherever the last test left it:
-        /// a game or a cutscene (pause panel, quit to menu), the pause panel, the save slots or the
-        /// delete confirmation, the credits slide.
+        /// a game or a cutscene (pause panel, quit to menu), the game-completed credits (their close
+        /// button), the pause panel, the save slots or the delete confirmation, the credits slide.
         /// </summary>
         public static void ReturnToMainMenu()
         {
@@ -100,7 +100,12 @@ namespace DarkQuestVITA.Tests
             }
             RunUntil(() => Settled && (Page.pauseGrid.Visibility == Visibility.Collapsed || Page.Animator.LerpValue >= 1), 30, "the screen to settle");
             var menu = Page.MainMenuControl;
-            if (AppData.State == AppState.Game || AppData.State == AppState.Cutscene)
+            if (AppData.State == AppState.Cutscene && AppData.Cutscene == CutsceneId.GameCompleted)
+            {
+                TapElement("ExitWindowsDemo");
+                RunUntil(() => AppData.State == AppState.MainMenu && Settled, 30, "the menu after the credits");
+            }
+            else if (AppData.State == AppState.Game || AppData.State == AppState.Cutscene)
             {
                 if (Page.pauseGrid.Visibility == Visibility.Collapsed) TapElement("MainMenuButton");
                 RunUntil(() => Page.Animator.LerpValue >= 1, 10, "the pause panel");
