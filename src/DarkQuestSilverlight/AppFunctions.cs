@@ -127,6 +127,7 @@ namespace DarkQuestSilverlight
             
             AppData.Session = new GameSession();
             AppData.Session.Random = new CustomRandom( (int)(DateTime.Now.Ticks & 0x7FFFFFFF) );
+            AppData.Session.LevelGeneratorRandom = new CustomRandom( (int)(DateTime.Now.Ticks & 0x7FFFFFFF) );
             
             bool createCheckpoint = true;
             // An existing checkpoint belongs to an adventure in progress and is reused; a new one
