@@ -1,8 +1,9 @@
-// Stand-in for Unity's UnityEngine.KeyCode (not part of the PSM SDK), holding the keys the code
-// names. The values are this stand-in's own: all below 256, as MainPage indexes a bool[256] with
-// them, and Alpha0..Alpha9 contiguous and ascending, as Application and GameControl expect.
 namespace UnityEngine
 {
+    /// <summary>
+    /// The keys the code names. All values stay below 256, as MainPage indexes a bool[256] with
+    /// them, and Alpha0..Alpha9 are contiguous and ascending, as Application and GameControl expect.
+    /// </summary>
     public enum KeyCode
     {
         Backspace,
