@@ -69,6 +69,17 @@ namespace DarkQuestVITA.Tests
             GameDriver.Frames(5);
             if (hero.Position != target) TapCell(target.X, target.Y);
             GameDriver.RunUntil(() => hero.Position == target && AppData.Session.State == InGameStateId.None, 10, "the hero to move");
+
+            // Its state save brings back the same level, not a new one.
+            var level = area.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList();
+            StateSaveLoading.Save(AppData.Session.Map, "checkpoint3.bin_state");
+            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
+            GameDriver.ReturnToMainMenu();
+            GameDriver.OpenSaveSlots();
+            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.WaitForGame();
+            Assert.Equal(target, AppData.Session.HeroRefs[0].Position);
+            Assert.Equal(level, AppData.Session.HeroRefs[0].MapAreaRef.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList());
         }
 
         [Fact]
@@ -81,6 +92,11 @@ namespace DarkQuestVITA.Tests
 
             Assert.Equal(InterconnectedRooms(7), InterconnectedRooms(7));
             Assert.NotEqual(InterconnectedRooms(7), InterconnectedRooms(8));
+            // Its exit stairs lie away from where the heroes start.
+            var pieces = InterconnectedRooms(9);
+            var startCells = pieces.Where(p => p.StartsWith("StartLocation@")).Select(p => p.Split('@')[1]).ToList();
+            Assert.Contains(pieces, p => p.StartsWith("DungeonStairs@"));
+            Assert.DoesNotContain(pieces, p => p.StartsWith("DungeonStairs@") && startCells.Contains(p.Split('@')[1]));
 
             // Over a few seeds every piece the generator names is a shipped template, so none is
             // dropped when the map is built; the heroes' three start locations and the stairs are there.

@@ -4244,6 +4244,7 @@ namespace DarkQuestSilverlight
 					case RandomTileId.Door:
 					case RandomTileId.Monster:
 					case RandomTileId.StartLocation:
+					case RandomTileId.StairsExit:
 						{
 							string id = null;
 							if (generator.SingleTiles[i].Id == RandomTileId.Wall)
@@ -4254,6 +4255,8 @@ namespace DarkQuestSilverlight
 								id = "StartLocation";
 							else if (generator.SingleTiles[i].Id == RandomTileId.Door)
 								id = "Door";
+							else if (generator.SingleTiles[i].Id == RandomTileId.StairsExit)
+								id = "DungeonStairs";
 							else
 								break;
 

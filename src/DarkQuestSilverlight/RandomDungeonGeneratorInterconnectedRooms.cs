@@ -172,9 +172,9 @@ namespace DarkQuestSilverlight
 				int startRoomHeight = AppHelpers.Random.Next(5, 8);
 				RandomDungeonRoomData builtRoom;
 				builtRoom = this.AddRoom((width - startRoomWidth) / 2, (height - startRoomHeight) / 2, startRoomWidth, startRoomHeight, null);
-				// Places a 2-by-2 exit inside the start room. The start positions that follow
-				// cover the same four tiles.
-				this.SetTilesAt(builtRoom.X + 1, builtRoom.Y + 1, 2, 2, RandomTileId.StairsExit);
+				// Places the 2-by-2 entrance stairs inside the start room. The start positions that
+				// follow cover the same four tiles.
+				this.SetTilesAt(builtRoom.X + 1, builtRoom.Y + 1, 2, 2, RandomTileId.StairsEntrance);
 				this.SingleTiles.Add(new RandomDungeonTileObject(RandomTileId.StartLocation, builtRoom.X+2, builtRoom.Y+1));
 				this.SingleTiles.Add(new RandomDungeonTileObject(RandomTileId.StartLocation, builtRoom.X + 2, builtRoom.Y + 2));
 				this.SingleTiles.Add(new RandomDungeonTileObject(RandomTileId.StartLocation, builtRoom.X + 1, builtRoom.Y + 2));

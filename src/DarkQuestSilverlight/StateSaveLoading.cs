@@ -282,7 +282,9 @@ namespace DarkQuestSilverlight
 
             for (int f = 0; f < map.XmlHeader.NameValues.Count; ++f)
             {
-                HelperWriteXmlParameter(map.XmlHeader.NameValues[f].Name, map.XmlHeader.NameValues[f].Value);
+                // The saved objects are the level: a generated map is not built anew on load.
+                if (map.XmlHeader.NameValues[f].Name != "MapGenerationAlgorithm")
+                    HelperWriteXmlParameter(map.XmlHeader.NameValues[f].Name, map.XmlHeader.NameValues[f].Value);
             }
             HelperWriteXmlBeginChildren();
 
