@@ -78,6 +78,32 @@ namespace DarkQuestVITA.Tests
             WaitForResultButtons(InGameStateId.VictoryScreen);
         }
 
+        /// <summary>
+        /// From a loaded dungeon: the state save (as the autosave writes it) with the hero on a free
+        /// floor cell beside the stairs, continued from the slot; then the hero touches the stairs.
+        /// </summary>
+        static void WinBesideTheStairs(int slot)
+        {
+            var hero = AppData.Session.HeroRefs[0];
+            var sides = new[] { new GridCell(-1, 0), new GridCell(1, 0), new GridCell(0, -1), new GridCell(0, 1) };
+            var spot = hero.MapAreaRef.MapObjects.Where(o => o.Type == MapObjectType.Stairs)
+                .SelectMany(o => sides.Select(d => new { Stairs = o.Position, Beside = new GridCell(o.Position.X + d.X, o.Position.Y + d.Y) }))
+                .First(p =>
+                {
+                    var tiles = AppSupportFunctions.TilesAt(p.Beside, hero.MapAreaRef);
+                    return tiles.Any(t => t.Type == MapObjectType.Floor) && !tiles.Any(t => t.IsPathBlocker);
+                });
+            AppSupportFunctions.AlterPosition(hero, spot.Beside);
+            StateSaveLoading.Save(AppData.Session.Map, "checkpoint" + slot + ".bin_state");
+            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
+            GameDriver.ReturnToMainMenu();
+            GameDriver.OpenSaveSlots();
+            GameDriver.TapElement("ContinueGameText" + (slot - 1));
+            GameDriver.WaitForGame();
+            TapCell(spot.Stairs.X, spot.Stairs.Y);
+            WaitForResultButtons(InGameStateId.VictoryScreen);
+        }
+
         /// <summary>Adventure2 with a hero of 1 health, who walks onto the hidden trap at (2,5).</summary>
         static void DieInAdventure2()
         {
@@ -101,19 +127,8 @@ namespace DarkQuestVITA.Tests
         [Fact]
         public void TheLastHeroOnTheStairsWinsAndContinueGoesToTheVillageBeforeTheNextAdventure()
         {
-            // A first-dungeon game whose autosave has the hero beside the stairs.
             GameDriver.StartNewGame(1);
-            var stairs = AppData.Session.Map.Areas[0].MapObjects.First(o => o.Type == MapObjectType.Stairs).Position;
-            AppSupportFunctions.AlterPosition(AppData.Session.HeroRefs[0], new GridCell(stairs.X - 1, stairs.Y));
-            StateSaveLoading.Save(AppData.Session.Map, "checkpoint1.bin_state");
-            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
-            GameDriver.ReturnToMainMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText0");
-            GameDriver.WaitForGame();
-
-            TapCell(stairs.X, stairs.Y);
-            WaitForResultButtons(InGameStateId.VictoryScreen);
+            WinBesideTheStairs(1);
             Assert.True(AppData.Session.HeroRefs[0].IsExitedDungeon);
             Assert.Equal(Visibility.Visible, Game.VictoryImage.Visibility);
             Assert.Equal(Visibility.Visible, Game.PlayAgainButton.Parent.Visibility);
@@ -131,7 +146,12 @@ namespace DarkQuestVITA.Tests
         [Fact]
         public void ContinueAfterTheLastAdventurePlaysTheCreditsWhoseCloseButtonLeadsToTheMenu()
         {
-            WinAdventure2();
+            // The last adventure of the chain that starts with DemoAdventure.
+            string adventure = "DemoAdventure", next;
+            while ((next = AppHelpers.LoadXmlFromPackagedContents("Content/Adventures/" + adventure + ".xml").GetValue("NextAdventure")) != null)
+                adventure = next;
+            ContinueSlot3(adventure + ".xml", false, 0, 8, "Barbarian");
+            WinBesideTheStairs(3);
             GameDriver.TapElement("TravelVillageTextButton");
             GameDriver.RunUntil(() => AppData.State == AppState.Cutscene && AppData.Cutscene == CutsceneId.GameCompleted && GameDriver.Settled, 20, "the credits");
             Assert.Equal(Visibility.Visible, Village.DemoFinishedScreen.Visibility);
