@@ -176,11 +176,79 @@ namespace DarkQuestVITA.Tests
             Frame();
         }
 
+        static void Touching(float x, float y, TouchStatus status)
+        {
+            Touch.Queue(new TouchData { X = x / AppMain.BackBufferWidth - 0.5f, Y = y / AppMain.BackBufferHeight - 0.5f, Status = status });
+            Frame();
+        }
+
+        /// <summary>
+        /// The screen point at the middle of map cell (x, y): the inverse of how MapControl turns a
+        /// touch into MouseGridPosition (touch pixels times ScaleFactorReverse, less MapScrolling, over
+        /// GridWidth times the layer container's Scale).
+        /// </summary>
+        public static Vector2 CellOnScreen(int x, int y)
+        {
+            var map = Page.GameControl.MapControl;
+            float cell = AppConstants.GridWidth * map.LayerContainer.Scale;
+            return new Vector2(((x + 0.5f) * cell + map.MapScrolling.X) * Application.Current.ScaleFactor,
+                               ((y + 0.5f) * cell + map.MapScrolling.Y) * Application.Current.ScaleFactor);
+        }
+
+        /// <summary>
+        /// Touches map cell (x, y) as a user would: it must land on the map (not on an interface
+        /// element) and read back as that cell. Given holdUntil, the finger stays down until it holds.
+        /// </summary>
+        public static void TapCell(int x, int y, Func<bool> holdUntil = null)
+        {
+            var p = CellOnScreen(x, y);
+            // A cell near the edges or off screen is first dragged toward the middle of the screen.
+            for (int i = 0; i < 4 && !(p.X > 60 && p.X < 900 && p.Y > 70 && p.Y < 400); i++)
+            {
+                Drag(480, 272, Math.Max(20, Math.Min(940, 960 - p.X)), Math.Max(20, Math.Min(524, 544 - p.Y)));
+                p = CellOnScreen(x, y);
+            }
+            Assert.True(p.X > 0 && p.X < AppMain.BackBufferWidth && p.Y > 0 && p.Y < AppMain.BackBufferHeight, "cell " + x + "," + y + " is off screen");
+            Touching(p.X, p.Y, TouchStatus.Down);
+            Assert.Equal(new GridCell(x, y), Page.GameControl.MapControl.MouseGridPosition);
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (holdUntil != null && !holdUntil())
+            {
+                if (DateTime.Now > end) throw new TimeoutException("Timed out holding cell " + x + "," + y);
+                Touching(p.X, p.Y, TouchStatus.Down);
+            }
+            Touching(p.X, p.Y, TouchStatus.Up);
+            Frame();
+        }
+
+        /// <summary>A finger put down at one point, moved to another over some frames, then lifted.</summary>
+        public static void Drag(float x1, float y1, float x2, float y2, int steps = 8)
+        {
+            for (int i = 0; i <= steps; i++)
+                Touching(x1 + (x2 - x1) * i / steps, y1 + (y2 - y1) * i / steps, TouchStatus.Down);
+            Touching(x2, y2, TouchStatus.Up);
+            Frame();
+        }
+
+        /// <summary>Waits until the dungeon is idle: no game state running, nothing fading or saving.</summary>
+        public static void WaitIdle(float seconds = 30)
+        {
+            RunUntil(() => AppData.Session.State == InGameStateId.None && Settled, seconds, "the dungeon to be idle (state " + AppData.Session.State + ")");
+        }
+
         public static T Find<T>(string name) where T : class
         {
             var element = Page.FindName(name) as T;
             Assert.True(element != null, name + " not found");
             return element;
+        }
+
+        /// <summary>Taps the middle of an element as laid out on screen.</summary>
+        public static void TapOn(UIElement element)
+        {
+            var c = element.ScreenCoordinates;
+            Assert.True(c.Width > 0 && c.Height > 0, "the element has no size on screen");
+            Tap(c.X + c.Width / 2, c.Y + c.Height / 2);
         }
 
         /// <summary>Taps the middle of the named element as laid out on screen.</summary>

@@ -1682,7 +1682,7 @@ namespace DarkQuestSilverlight
                 List<MapObject> characters = AppHelpers.FindMapbojectsOnTile( teleporter.MapAreaRef, teleporter.Position.X, teleporter.Position.Y );
                 for( int i = 0; i < characters.Count; ++i )
                 {
-                    if( characters[ i ].Team != "Heroes" )
+                    if( characters[ i ].Team != "HeroesA" )
                     {
                         continue;
                     }
