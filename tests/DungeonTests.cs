@@ -70,6 +70,7 @@ namespace DarkQuestVITA.Tests
             Assert.Equal(new GridCell(2, 2), Hero.Position);
             Assert.Equal(new GridCell(2, 3), ranger.Position);
             var game = Page.GameControl;
+            var dots = new System.Collections.Generic.List<GridCell>();
             AppData.Settings.Enable(GameSettingsOptionId.ShowPathBeforeMoving);
             try
             {
@@ -77,7 +78,7 @@ namespace DarkQuestVITA.Tests
                 GameDriver.TapCell(1, 5);
                 Assert.Equal(new GridCell(1, 5), game.DotPathEndPoint);
                 GameDriver.TapCell(2, 5);
-                var dots = QuadTreePresentationList.MovementOverlayLayerDots.Select(d => new GridCell((int)(d.X / AppConstants.GridWidth), (int)(d.Y / AppConstants.GridHeight))).ToList();
+                dots = QuadTreePresentationList.MovementOverlayLayerDots.Select(d => new GridCell((int)(d.X / AppConstants.GridWidth), (int)(d.Y / AppConstants.GridHeight))).ToList();
                 Assert.Equal(new GridCell(2, 5), game.DotPathEndPoint);
                 Assert.Equal(new GridCell(2, 5), dots.Last());
                 Assert.Equal(new GridCell(2, 2), Hero.Position);
@@ -93,6 +94,7 @@ namespace DarkQuestVITA.Tests
             }
             var walked = Session.Data.LastPathHeroMoved;
             Assert.Equal(new GridCell(2, 5), Hero.Position);
+            Assert.Equal(dots, walked.Skip(1));
             Assert.Equal(6, walked.Count);
             Assert.DoesNotContain(new GridCell(2, 4), walked);
             Assert.DoesNotContain(new GridCell(3, 4), walked);
@@ -215,15 +217,14 @@ namespace DarkQuestVITA.Tests
             int roll = Session.Data.RollNumbers.Single();
             Assert.Equal(roll <= 4 ? 7 : 8, Hero.Health);
 
-            // Touching the chasm from two cells away walks to its edge and jumps: a roll of 1-10,
-            // 4 or more lands on the floor beyond it, less slips back hurt.
+            // Touching the chasm from two cells away walks to its edge and jumps: a roll of 1-10, and 4
+            // or more lands on the floor beyond it. The session's dice are seeded so that it is an 8.
             int health = Hero.Health;
+            Session.Random = new CustomRandom(12345);
             TapAndWait(7, 8);
-            roll = Session.Data.RollNumbers.Single();
-            Assert.InRange(roll, 1, 10);
-            Assert.Equal(roll >= 4 ? new GridCell(8, 8) : new GridCell(6, 8), Hero.Position);
-            Assert.Equal(roll >= 4 ? health : health - 1, Hero.Health);
-            Assert.True(roll >= 4, "the seed no longer makes the jump land");
+            Assert.Equal(8, Session.Data.RollNumbers.Single());
+            Assert.Equal(new GridCell(8, 8), Hero.Position);
+            Assert.Equal(health, Hero.Health);
 
             // The stairs lead out: with every hero gone, the dungeon is won.
             GameDriver.TapCell(13, 8);
@@ -234,7 +235,7 @@ namespace DarkQuestVITA.Tests
         [Fact]
         public void PowersFromTheBeltInstantTargetedAndCancelled()
         {
-            ContinueWith(3, HeroSave("Barbarian", 3, "spellElixirLife", "spellFirebolt"));
+            ContinueWith(3, HeroSave("Barbarian", 5, "spellElixirLife", "spellFirebolt"));
             var game = Page.GameControl;
             var belt = game.BeltIconsPanel.Children;
             var far = Named("DummyFar");
@@ -259,10 +260,10 @@ namespace DarkQuestVITA.Tests
             Assert.DoesNotContain(Hero.Items, i => i.Object.Id == "spellFirebolt");
             Assert.Equal(1, Session.Turn);
 
-            // The Elixir of Life acts at once: 4 health, at most the hero's life.
+            // The Elixir of Life acts at once: 4 health, but no more than the hero's life of 8.
             GameDriver.TapOn(belt[0]);
             GameDriver.WaitIdle();
-            Assert.Equal(7, Hero.Health);
+            Assert.Equal(8, Hero.Health);
             Assert.DoesNotContain(Hero.Items, i => i.Object.Id == "spellElixirLife");
             Assert.Equal(2, Session.Turn);
         }
