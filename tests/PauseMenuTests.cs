@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using DarkQuestSilverlight;
+using Sce.PlayStation.Core.Audio;
+using Xunit;
+
+namespace DarkQuestVITA.Tests
+{
+    public class PauseMenuTests
+    {
+        static MainPage Page { get { return GameDriver.Page; } }
+
+        /// <summary>Taps an element itself (names such as syriVioLogo repeat in other views).</summary>
+        static void Tap(UIElement element)
+        {
+            var c = element.ScreenCoordinates;
+            GameDriver.Tap(c.X + c.Width / 2, c.Y + c.Height / 2);
+        }
+
+        static bool MusicPlaying()
+        {
+            var player = (BgmPlayer)typeof(AppAudio).GetField("songPlayer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return player != null && player.Status == BgmStatus.Play;
+        }
+
+        static GameSettings SavedSettings()
+        {
+            var read = new GameSettings();
+            read.LoadFromDisk();
+            return read;
+        }
+
+        [Fact]
+        public void OptionsOpenThePausePanelWhoseTogglesAreSavedAndReadBack()
+        {
+            GameDriver.ToMainMenu();
+            File.Delete("/settings.bin");
+            bool sound = AppData.Settings.IsEnabled(GameSettingsOptionId.SoundFxEnabled);
+            bool music = AppData.Settings.IsEnabled(GameSettingsOptionId.MusicEnabled);
+
+            GameDriver.TapElement("optionsButtonText");
+            GameDriver.RunUntil(() => Page.Animator.LerpValue >= 1, 5, "pause panel");
+            GameDriver.TapElement("soundOnButton");
+            GameDriver.TapElement("musicOnButton");
+            Assert.Equal(!sound, SavedSettings().IsEnabled(GameSettingsOptionId.SoundFxEnabled));
+            Assert.Equal(!music, SavedSettings().IsEnabled(GameSettingsOptionId.MusicEnabled));
+            GameDriver.Frame();
+            Assert.Equal(!music, MusicPlaying());
+
+            // Back as they were; the game's own steps are dimmed in the menu and do nothing.
+            GameDriver.TapElement("soundOnButton");
+            GameDriver.TapElement("musicOnButton");
+            GameDriver.Frame();
+            Assert.Equal(music, MusicPlaying());
+            Assert.Equal(sound, SavedSettings().IsEnabled(GameSettingsOptionId.SoundFxEnabled));
+            GameDriver.TapElement("quitToMenuButton");
+            GameDriver.TapElement("lastCheckpointButton");
+            Assert.Equal(Visibility.Collapsed, Page.BlackScreen.Visibility);
+
+            GameDriver.TapElement("resumeGameButton");
+            GameDriver.RunUntil(() => Page.pauseGrid.Visibility == Visibility.Collapsed, 5, "pause panel closed");
+        }
+
+        [Fact]
+        public void CreditsSlideInAndOutAndTheLinksGoToTheSystem()
+        {
+            GameDriver.ToMainMenu();
+            File.Delete("/settings.bin");
+            var menu = Page.MainMenuControl;
+            GameDriver.TapElement("CreditsButtonText");
+            GameDriver.RunUntil(() => menu.Animator.LerpValue >= 1, 5, "credits in");
+
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                Tap(menu.facebookButton);
+                Tap(menu.twitterButton);
+                Tap(menu.syriVioLogo);
+            }
+            finally { Console.SetOut(console); }
+            var addresses = output.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(3, addresses.Length);
+            Assert.All(addresses, a => Assert.StartsWith("http", a));
+            Assert.True(SavedSettings().IsEnabled(GameSettingsOptionId.VisitedSyrivio));
+
+            Tap(menu.CloseOptionsbutton);
+            GameDriver.RunUntil(() => menu.CreditsPanel.Visibility == Visibility.Collapsed, 5, "credits out");
+        }
+
+        [Fact]
+        public void ExitEndsTheProgram()
+        {
+            GameDriver.ToMainMenu();
+            try
+            {
+                GameDriver.TapElement("DemoExitText");
+                GameDriver.RunUntil(() => AppMain.Quit, 5, "quit");
+            }
+            finally
+            {
+                // The other tests go on in this process: the program is kept from ending.
+                AppMain.Quit = false;
+                PresentationData.State = PresentationStateId.None;
+                Page.InstantWhite();
+            }
+        }
+    }
+}
