@@ -109,5 +109,67 @@ namespace DarkQuestVITA.Tests
                 Page.InstantWhite();
             }
         }
+
+        static void OpenPausePanel()
+        {
+            GameDriver.TapElement("MainMenuButton");
+            GameDriver.RunUntil(() => Page.Animator.LerpValue >= 1, 5, "the pause panel");
+        }
+
+        [Fact]
+        public void InADungeonTheMenuButtonPausesResumesOpensTheEncyclopediaAndQuits()
+        {
+            GameDriver.StartNewGame(1);
+            OpenPausePanel();
+            GameDriver.TapElement("resumeGameButton");
+            GameDriver.RunUntil(() => Page.pauseGrid.Visibility == Visibility.Collapsed, 5, "the pause panel to close");
+
+            OpenPausePanel();
+            GameDriver.TapElement("openEncyclopediaFromOptionsButton");
+            GameDriver.RunUntil(() => Page.GameControl.EncyclopediaAnimator.LerpValue >= 1 && Page.pauseGrid.Visibility == Visibility.Collapsed, 5, "the encyclopedia");
+
+            OpenPausePanel();
+            GameDriver.TapElement("quitToMenuButton");
+            GameDriver.RunUntil(() => AppData.State == AppState.MainMenu && GameDriver.Settled, 20, "the main menu");
+            Assert.Equal(Visibility.Visible, Page.MainMenuControl.Visibility);
+            Assert.Equal(Visibility.Collapsed, Page.pauseGrid.Visibility);
+        }
+
+        [Fact]
+        public void LastCheckpointRestartsTheDungeonFromItsCheckpoint()
+        {
+            GameDriver.StartNewGame(2);
+            AppSupportFunctions.AlterPosition(AppData.Session.HeroRefs[0], new GridCell(4, 4));
+            File.WriteAllText(GameDriver.SlotFile(2, "_state"), "");
+            var session = AppData.Session;
+
+            OpenPausePanel();
+            GameDriver.TapElement("lastCheckpointButton");
+            GameDriver.RunUntil(() => AppData.Session != session, 20, "the restart");
+            GameDriver.WaitForGame();
+            Assert.Equal(new GridCell(2, 2), AppData.Session.HeroRefs[0].Position);
+            Assert.False(File.Exists(GameDriver.SlotFile(2, "_state")));
+            Assert.Equal(Visibility.Collapsed, Page.pauseGrid.Visibility);
+        }
+
+        [Fact]
+        public void InTheVillageThePanelOpensWithoutTheCheckpointAndQuitsToTheMenu()
+        {
+            GameDriver.ReturnToMainMenu();
+            GameDriver.ClearSlot(3);
+            var save = new CheckpointData { SaveFileName = "checkpoint3.bin", AdventureId = "DemoAdventure.xml", MapAreaId = "", IsInVillage = true };
+            save.Heroes.Add(new CheckpointHeroData { Id = "Barbarian", Health = 8 });
+            save.SaveToDisk();
+            Page.MainMenuControl.UpdateSlotMenu();
+            GameDriver.OpenSaveSlots();
+            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.RunUntil(() => AppData.Cutscene == CutsceneId.Village && GameDriver.Settled, 20, "the village");
+
+            OpenPausePanel();
+            GameDriver.TapElement("lastCheckpointButton");
+            Assert.Equal(Visibility.Collapsed, Page.BlackScreen.Visibility);
+            GameDriver.TapElement("quitToMenuButton");
+            GameDriver.RunUntil(() => AppData.State == AppState.MainMenu && GameDriver.Settled, 20, "the main menu");
+        }
     }
 }
