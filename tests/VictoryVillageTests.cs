@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using DarkQuestSilverlight;
 using DarkQuestSilverlight.Controls;
-using Sce.PlayStation.Core.Input;
 using Xunit;
 
 namespace DarkQuestVITA.Tests
@@ -15,22 +14,6 @@ namespace DarkQuestVITA.Tests
         static MainPage Page { get { return GameDriver.Page; } }
         static GameControl Game { get { return Page.GameControl; } }
         static CutsceneControl Village { get { return Page.CutsceneControl; } }
-
-        /// <summary>Touches map cell (x, y): the inverse of MapControl's touch to MouseGridPosition.</summary>
-        static void TapCell(int x, int y)
-        {
-            var map = Game.MapControl;
-            float cell = AppConstants.GridWidth * map.LayerContainer.Scale;
-            float px = ((x + 0.5f) * cell + map.MapScrolling.X) * Application.Current.ScaleFactor;
-            float py = ((y + 0.5f) * cell + map.MapScrolling.Y) * Application.Current.ScaleFactor;
-            foreach (var status in new[] { TouchStatus.Down, TouchStatus.Up })
-            {
-                Touch.Queue(new TouchData { X = px / AppMain.BackBufferWidth - 0.5f, Y = py / AppMain.BackBufferHeight - 0.5f, Status = status });
-                GameDriver.Frame();
-            }
-            Assert.Equal(new GridCell(x, y), map.MouseGridPosition);
-            GameDriver.Frame();
-        }
 
         static void TapAt(UIElement element)
         {
@@ -74,7 +57,7 @@ namespace DarkQuestVITA.Tests
         static void WinAdventure2()
         {
             ContinueSlot3("Adventure2.xml", false, 0, 8, "Barbarian");
-            TapCell(6, 3);
+            GameDriver.TapCell(6, 3);
             WaitForResultButtons(InGameStateId.VictoryScreen);
         }
 
@@ -100,7 +83,7 @@ namespace DarkQuestVITA.Tests
             GameDriver.OpenSaveSlots();
             GameDriver.TapElement("ContinueGameText" + (slot - 1));
             GameDriver.WaitForGame();
-            TapCell(spot.Stairs.X, spot.Stairs.Y);
+            GameDriver.TapCell(spot.Stairs.X, spot.Stairs.Y);
             WaitForResultButtons(InGameStateId.VictoryScreen);
         }
 
@@ -108,7 +91,7 @@ namespace DarkQuestVITA.Tests
         static void DieInAdventure2()
         {
             ContinueSlot3("Adventure2.xml", false, 0, 1, "Barbarian");
-            TapCell(2, 5);
+            GameDriver.TapCell(2, 5);
             WaitForResultButtons(InGameStateId.DeathGameOver);
             Assert.True(AppData.Session.HeroRefs[0].IsDead);
             Assert.Equal(Visibility.Visible, Game.DefeatImage.Visibility);
