@@ -91,6 +91,7 @@ namespace DarkQuestVITA.Tests
         static void DieInAdventure2()
         {
             ContinueSlot3("Adventure2.xml", false, 0, 1, "Barbarian");
+            AppData.Session.Random = new CustomRandom(1); // the trap's die rolls a wound
             GameDriver.TapCell(2, 5);
             WaitForResultButtons(InGameStateId.DeathGameOver);
             Assert.True(AppData.Session.HeroRefs[0].IsDead);
