@@ -259,9 +259,7 @@ namespace DarkQuestVITA.Tests
         /// <summary>Taps the middle of the named element as laid out on screen.</summary>
         public static void TapElement(string name)
         {
-            var c = Find<UIElement>(name).ScreenCoordinates;
-            Assert.True(c.Width > 0 && c.Height > 0, name + " has no size on screen");
-            Tap(c.X + c.Width / 2, c.Y + c.Height / 2);
+            TapOn(Find<UIElement>(name));
         }
     }
 }

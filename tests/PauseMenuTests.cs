@@ -13,13 +13,6 @@ namespace DarkQuestVITA.Tests
     {
         static MainPage Page { get { return GameDriver.Page; } }
 
-        /// <summary>Taps an element itself (names such as syriVioLogo repeat in other views).</summary>
-        static void Tap(UIElement element)
-        {
-            var c = element.ScreenCoordinates;
-            GameDriver.Tap(c.X + c.Width / 2, c.Y + c.Height / 2);
-        }
-
         static bool MusicPlaying()
         {
             var player = (BgmPlayer)typeof(AppAudio).GetField("songPlayer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -78,9 +71,9 @@ namespace DarkQuestVITA.Tests
             Console.SetOut(output);
             try
             {
-                Tap(menu.facebookButton);
-                Tap(menu.twitterButton);
-                Tap(menu.syriVioLogo);
+                GameDriver.TapOn(menu.facebookButton);
+                GameDriver.TapOn(menu.twitterButton);
+                GameDriver.TapOn(menu.syriVioLogo);
             }
             finally { Console.SetOut(console); }
             var addresses = output.ToString().Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
@@ -88,7 +81,7 @@ namespace DarkQuestVITA.Tests
             Assert.All(addresses, a => Assert.StartsWith("http", a));
             Assert.True(SavedSettings().IsEnabled(GameSettingsOptionId.VisitedSyrivio));
 
-            Tap(menu.CloseOptionsbutton);
+            GameDriver.TapOn(menu.CloseOptionsbutton);
             GameDriver.RunUntil(() => menu.CreditsPanel.Visibility == Visibility.Collapsed, 5, "credits out");
         }
 

@@ -11,16 +11,6 @@ namespace DarkQuestVITA.Tests
 {
     public class RandomDungeonTests
     {
-        /// <summary>Taps the middle of map cell (x, y) as MapControl turns a screen point into a cell.</summary>
-        static void TapCell(int x, int y)
-        {
-            var map = GameDriver.Page.GameControl.MapControl;
-            float scale = GameDriver.Find<Canvas>("LayerContainer").Scale;
-            float sx = ((x + 0.5f) * AppConstants.GridWidth * scale + map.MapScrolling.X) * Application.Current.ScaleFactor;
-            float sy = ((y + 0.5f) * AppConstants.GridHeight * scale + map.MapScrolling.Y) * Application.Current.ScaleFactor;
-            GameDriver.Tap(sx, sy);
-        }
-
         static RandomGeneratorSettings Settings()
         {
             return new RandomGeneratorSettings { AttachedRoomRatio = 0, DungeonLength = 6, MinRoomSize = 2, MaxroomSize = 5 };
@@ -65,9 +55,9 @@ namespace DarkQuestVITA.Tests
             var target = new[] { new GridCell(1, 0), new GridCell(-1, 0), new GridCell(0, 1), new GridCell(0, -1) }
                 .Select(d => hero.Position + d)
                 .First(c => !AppSupportFunctions.IsTilePathBlocked(area, c) && AppSupportFunctions.TilesAt(c, area).Any(o => o.Type == MapObjectType.Floor));
-            TapCell(target.X, target.Y);
+            GameDriver.TapCell(target.X, target.Y);
             GameDriver.Frames(5);
-            if (hero.Position != target) TapCell(target.X, target.Y);
+            if (hero.Position != target) GameDriver.TapCell(target.X, target.Y);
             GameDriver.RunUntil(() => hero.Position == target && AppData.Session.State == InGameStateId.None, 10, "the hero to move");
 
             // Its state save brings back the same level, not a new one.

@@ -15,13 +15,6 @@ namespace DarkQuestVITA.Tests
         static GameControl Game { get { return Page.GameControl; } }
         static CutsceneControl Village { get { return Page.CutsceneControl; } }
 
-        static void TapAt(UIElement element)
-        {
-            var c = element.ScreenCoordinates;
-            Assert.True(c.Width > 0 && c.Height > 0, "nothing to touch on screen");
-            GameDriver.Tap(c.X + c.Width / 2, c.Y + c.Height / 2);
-        }
-
         /// <summary>Writes slot 3 as the game saves it (checkpoint and "_village") and continues it from the menu.</summary>
         static void ContinueSlot3(string adventure, bool inVillage, int gold, int health, params string[] heroes)
         {
@@ -188,9 +181,9 @@ namespace DarkQuestVITA.Tests
             ContinueSlot3("Adventure2.xml", true, 0, 8, "Barbarian");
             GameDriver.TapElement("VillageSelectStoryNPCCanvas");
             Assert.Equal(VillageNpcConversationId.Oldman, Village.ConversationId);
-            TapAt(Village.acceptMissionButton);
+            GameDriver.TapOn(Village.acceptMissionButton);
             Assert.Equal(VillageNpcConversationId.OldmanNextMission, Village.ConversationId);
-            TapAt(Village.acceptMissionButton);
+            GameDriver.TapOn(Village.acceptMissionButton);
             GameDriver.WaitForGame();
             Assert.Equal("Dungeon2", AppData.Session.Map.Id);
             Assert.Equal(new GridCell(2, 3), AppData.Session.HeroRefs[0].Position);
@@ -202,13 +195,13 @@ namespace DarkQuestVITA.Tests
         {
             ContinueSlot3("Adventure2.xml", true, 150, 3, "Barbarian", "Wizard");
             GameDriver.TapElement("VillageSelectTavernNPCCanvas");
-            TapAt(Village.acceptMissionButton);
+            GameDriver.TapOn(Village.acceptMissionButton);
             Assert.Equal(10, AppData.Session.PartyGold);
             Assert.Equal(new[] { 9, 5 }, AppData.Session.HeroRefs.Select(h => h.Health));
             GameDriver.RunUntil(() => GameDriver.Settled && !Village.IsPlayingNightDayEffect, 20, "the night to pass");
 
             GameDriver.TapElement("VillageSelectTavernNPCCanvas");
-            TapAt(Village.acceptMissionButton);
+            GameDriver.TapOn(Village.acceptMissionButton);
             Assert.Equal("\"You don't have enough gold!\"", Village.TextTyper.TextToType);
             Assert.Equal(10, AppData.Session.PartyGold);
         }
@@ -226,39 +219,39 @@ namespace DarkQuestVITA.Tests
         {
             ContinueSlot3("Adventure2.xml", true, 160, 8, "Barbarian", "Wizard");
             GameDriver.TapElement("VillageSelectBlacksmithNPCCanvas");
-            TapAt(Village.acceptMissionButton);
+            GameDriver.TapOn(Village.acceptMissionButton);
             Assert.Equal(new[] { "Short sword" }, ShopRows(1));
-            TapAt(Village.closeShopTextButton);
+            GameDriver.TapOn(Village.closeShopTextButton);
             GameDriver.TapElement("VillageSelectAlchemistNPCCanvas");
-            TapAt(Village.acceptMissionButton);
+            GameDriver.TapOn(Village.acceptMissionButton);
             Assert.Equal(new[] { "Elixir of Life", "Potion of Heroism" }, ShopRows(2));
-            TapAt(Village.closeShopTextButton);
+            GameDriver.TapOn(Village.closeShopTextButton);
 
             // The magician teaches the wizard, chosen at the top of the shop.
             GameDriver.TapElement("VillageSelectSpellsNPCCanvas");
-            TapAt(Village.acceptMissionButton);
+            GameDriver.TapOn(Village.acceptMissionButton);
             GameDriver.TapElement("shopHero1");
             Assert.Equal(new[] { "Disarm Trap", "Firebolt" }, ShopRows(2));
-            TapAt(Village.ShopPanelList.Children[1]);
-            TapAt(Village.buySellItemButton);
+            GameDriver.TapOn(Village.ShopPanelList.Children[1]);
+            GameDriver.TapOn(Village.buySellItemButton);
             Assert.Equal(10, AppData.Session.PartyGold);
             Assert.Equal(new[] { "spellFirebolt" }, AppData.Session.HeroRefs[1].Items.Select(i => i.Object.Id));
             Assert.Empty(AppData.Session.HeroRefs[0].Items);
 
             ShopRows(2);
-            TapAt(Village.ShopPanelList.Children[0]);
-            TapAt(Village.buySellItemButton);
+            GameDriver.TapOn(Village.ShopPanelList.Children[0]);
+            GameDriver.TapOn(Village.buySellItemButton);
             Assert.Equal("\"You don't have enough gold!\"", Village.TextTyper.TextToType);
             Assert.Equal(10, AppData.Session.PartyGold);
             Assert.Single(AppData.Session.HeroRefs[1].Items);
 
             // Sold back: the shop lists the wizard's own goods.
-            TapAt(Village.closeShopTextButton);
+            GameDriver.TapOn(Village.closeShopTextButton);
             GameDriver.TapElement("VillageSelectSpellsNPCCanvas");
-            TapAt(Village.adviceButton);
+            GameDriver.TapOn(Village.adviceButton);
             Assert.Equal(new[] { "Firebolt" }, ShopRows(1));
-            TapAt(Village.ShopPanelList.Children[0]);
-            TapAt(Village.buySellItemButton);
+            GameDriver.TapOn(Village.ShopPanelList.Children[0]);
+            GameDriver.TapOn(Village.buySellItemButton);
             Assert.Equal(160, AppData.Session.PartyGold);
             Assert.Empty(AppData.Session.HeroRefs[1].Items);
         }

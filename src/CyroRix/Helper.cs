@@ -4,7 +4,7 @@ using System;
 namespace CyroRix
 {
     /// <summary>
-    /// Math helpers for the animators and renderers. Angles are in degrees unless named radians.
+    /// Math helpers for the animators and renderers; Lerp and Clamp are AppHelpers'.
     /// </summary>
     public static class Helper
     {
@@ -18,23 +18,14 @@ namespace CyroRix
             return radians * (float)(180.0 / Math.PI);
         }
 
-        /// <summary>
-        /// Lerps between x and y using weight (0-1.0f)
-        /// </summary>
         public static float Lerp(float x, float y, float weight)
         {
-            return x + weight * (y - x);
+            return DarkQuestSilverlight.AppHelpers.Lerp(x, y, weight);
         }
 
-        /// <summary>
-        /// Clamp a value to the range.
-        /// </summary>
         public static void Clamp(ref float value, float min, float max)
         {
-            if (value < min)
-                value = min;
-            if (value > max)
-                value = max;
+            DarkQuestSilverlight.AppHelpers.Clamp(ref value, min, max);
         }
     }
 }
