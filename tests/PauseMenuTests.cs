@@ -129,6 +129,41 @@ namespace DarkQuestVITA.Tests
         }
 
         [Fact]
+        public void TheTextMenuTurnsConfirmMovesOnSoATouchOnlyDrawsThePath()
+        {
+            GameDriver.StartNewGame(1);
+            GameDriver.WaitIdle();
+            Assert.False(AppData.Settings.IsEnabled(GameSettingsOptionId.ShowPathBeforeMoving));
+            OpenPausePanel();
+            var line = GameDriver.Find<TextBlock>("menuOptionConfirmMoves");
+            try
+            {
+                GameDriver.TapOn(line);
+                Assert.Equal("Confirm Moves: On", line.Text);
+                Assert.True(SavedSettings().IsEnabled(GameSettingsOptionId.ShowPathBeforeMoving));
+                GameDriver.TapElement("menuOptionContinue");
+                GameDriver.RunUntil(() => Page.pauseGrid.Visibility == Visibility.Collapsed, 5, "the pause panel to close");
+
+                var hero = AppData.Session.HeroRefs[0];
+                var start = hero.Position;
+                GameDriver.TapCell(1, 5);
+                GameDriver.Frames(30);
+                Assert.Equal(new GridCell(1, 5), Page.GameControl.DotPathEndPoint);
+                Assert.Equal(start, hero.Position);
+            }
+            finally
+            {
+                if (AppData.Settings.IsEnabled(GameSettingsOptionId.ShowPathBeforeMoving))
+                {
+                    OpenPausePanel();
+                    GameDriver.TapOn(line);
+                }
+            }
+            Assert.Equal("Confirm Moves: Off", line.Text);
+            Assert.False(SavedSettings().IsEnabled(GameSettingsOptionId.ShowPathBeforeMoving));
+        }
+
+        [Fact]
         public void LastCheckpointRestartsTheDungeonFromItsCheckpoint()
         {
             GameDriver.StartNewGame(2);

@@ -13,7 +13,7 @@ namespace DarkQuestVITA.Tests
     {
         static RandomGeneratorSettings Settings()
         {
-            return new RandomGeneratorSettings { AttachedRoomRatio = 0, DungeonLength = 6, MinRoomSize = 2, MaxroomSize = 5 };
+            return new RandomGeneratorSettings { DungeonLength = 6, MinRoomSize = 2, MaxroomSize = 5 };
         }
 
         /// <summary>The generated pieces, one "attribute=value ..." line per MapObject.</summary>
@@ -30,37 +30,85 @@ namespace DarkQuestVITA.Tests
             return map.Areas.Single().MapObjects.Select(o => o.Id + "@" + o.Position).ToList();
         }
 
-        [Theory]
-        [InlineData("RandomAdventure1.xml")]
-        [InlineData("RandomAdventure2.xml")]
-        public void ContinuingASaveInARandomAdventurePlaysAGeneratedLevel(string adventure)
+        static readonly GridCell[] Sides = { new GridCell(1, 0), new GridCell(-1, 0), new GridCell(0, 1), new GridCell(0, -1) };
+
+        /// <summary>Writes slot 3 at a generated adventure with these heroes and continues it from the menu.</summary>
+        static MapObject Continue(string adventure, params string[] heroes)
         {
             GameDriver.ReturnToMainMenu();
             GameDriver.ClearSlot(3);
             var save = new CheckpointData { SaveFileName = "checkpoint3.bin", AdventureId = adventure, MapAreaId = "" };
-            save.Heroes.Add(new CheckpointHeroData { Id = "Barbarian", Health = 8 });
+            foreach (var id in heroes) save.Heroes.Add(new CheckpointHeroData { Id = id, Health = 7 });
             save.SaveToDisk();
             save.SaveToDiskAfterVillage();
             GameDriver.Page.MainMenuControl.UpdateSlotMenu();
             GameDriver.OpenSaveSlots();
             GameDriver.TapElement("ContinueGameText2");
             GameDriver.WaitForGame();
-
+            GameDriver.WaitIdle();
             var hero = AppData.Session.HeroRefs[0];
+            Assert.Contains(hero.MapAreaRef.MapObjects, o => o.Id == "StartLocation" && o.Position == hero.Position);
+            return hero;
+        }
+
+        static IEnumerable<GridCell> FreeFloorBeside(MapObject target)
+        {
+            var area = target.MapAreaRef;
+            return Sides.Select(d => target.Position + d).Where(c => !AppSupportFunctions.IsTilePathBlocked(area, c) && AppSupportFunctions.TilesAt(c, area).Any(o => o.Type == MapObjectType.Floor));
+        }
+
+        /// <summary>Puts the hero on a free floor cell beside the object (the camera on him), gives him the turn and touches the object.</summary>
+        static void TouchFromBeside(MapObject hero, MapObject target)
+        {
             var area = hero.MapAreaRef;
-            Assert.Contains(area.MapObjects, o => o.Id == "StartLocation" && o.Position == hero.Position);
+            var cell = FreeFloorBeside(target).First();
+            AppSupportFunctions.AlterPosition(hero, cell);
+            AppFunctionsManager.ComputeHeroVisibility(area);
+            GameDriver.Page.GameControl.MapControl.CenterToObject(cell, DarkQuestSilverlight.Controls.CenterAnimationId.None);
+            GameDriver.WaitIdle();
+            if (AppData.Session.HeroTurnRef != hero) GameDriver.TapCell(cell.X, cell.Y);
+            Assert.Same(hero, AppData.Session.HeroTurnRef);
+            GameDriver.TapCell(target.Position.X, target.Position.Y);
+            GameDriver.WaitIdle();
+        }
+
+        /// <summary>Whether stairs can be walked to from the cell, through doors opened and barrels broken on the way.</summary>
+        static bool StairsReachable(MapArea area, GridCell from)
+        {
+            var seen = new HashSet<GridCell> { from };
+            var todo = new Queue<GridCell>(seen);
+            while (todo.Count > 0)
+            {
+                var cell = todo.Dequeue();
+                foreach (var next in Sides.Select(d => cell + d).Where(c => !seen.Contains(c)))
+                {
+                    var tiles = AppSupportFunctions.TilesAt(next, area);
+                    if (tiles == null || tiles.Count == 0) continue;
+                    if (tiles.Any(o => o.Type == MapObjectType.Stairs)) return true;
+                    if (tiles.Any(o => AppSupportFunctions.IsPathBlocker(o) && o.Type != MapObjectType.Door && o.Type != MapObjectType.BreakableTreasure && o.Type != MapObjectType.Character)) continue;
+                    seen.Add(next);
+                    todo.Enqueue(next);
+                }
+            }
+            return false;
+        }
+
+        [Fact]
+        public void InAnInterconnectedRoomsLevelADoorOpensByTouchAndTheStateSaveKeepsIt()
+        {
+            var hero = Continue("RandomAdventure2.xml", "Barbarian");
+            var area = hero.MapAreaRef;
             Assert.True(area.MapObjects.Count > 100, "a generated level");
+            Assert.True(StairsReachable(area, hero.Position), "the stairs can be reached");
 
-            // A free floor cell beside the hero, tapped (and tapped again to confirm the path).
-            var target = new[] { new GridCell(1, 0), new GridCell(-1, 0), new GridCell(0, 1), new GridCell(0, -1) }
-                .Select(d => hero.Position + d)
-                .First(c => !AppSupportFunctions.IsTilePathBlocked(area, c) && AppSupportFunctions.TilesAt(c, area).Any(o => o.Type == MapObjectType.Floor));
-            GameDriver.TapCell(target.X, target.Y);
-            GameDriver.Frames(5);
-            if (hero.Position != target) GameDriver.TapCell(target.X, target.Y);
-            GameDriver.RunUntil(() => hero.Position == target && AppData.Session.State == InGameStateId.None, 10, "the hero to move");
+            var door = area.MapObjects.First(o => o.Type == MapObjectType.Door && FreeFloorBeside(o).Any());
+            Assert.False(door.IsOpen);
+            TouchFromBeside(hero, door);
+            Assert.True(door.IsOpen);
+            Assert.False(AppSupportFunctions.IsTilePathBlocked(area, door.Position));
 
-            // Its state save brings back the same level, not a new one.
+            // Its state save brings back the same level, not a new one, with the door open.
+            var at = hero.Position;
             var level = area.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList();
             StateSaveLoading.Save(AppData.Session.Map, "checkpoint3.bin_state");
             GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
@@ -68,8 +116,57 @@ namespace DarkQuestVITA.Tests
             GameDriver.OpenSaveSlots();
             GameDriver.TapElement("ContinueGameText2");
             GameDriver.WaitForGame();
-            Assert.Equal(target, AppData.Session.HeroRefs[0].Position);
-            Assert.Equal(level, AppData.Session.HeroRefs[0].MapAreaRef.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList());
+            hero = AppData.Session.HeroRefs[0];
+            Assert.Equal(at, hero.Position);
+            Assert.Equal(level, hero.MapAreaRef.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList());
+            Assert.True(hero.MapAreaRef.MapObjects.Single(o => o.Type == MapObjectType.Door && o.Position == door.Position).IsOpen);
+        }
+
+        [Fact]
+        public void InALinkedRoomsLevelTheBarrelHidesTheSecretPassageToTheStairs()
+        {
+            var hero = Continue("RandomAdventure1.xml", "Barbarian");
+            var area = hero.MapAreaRef;
+            var passage = AppHelpers.FindGlobalMapObjectWithName(AppData.Session.Map, "bigBossMultiplayerDoor");
+            var exit = AppHelpers.FindGlobalMapObjectWithName(AppData.Session.Map, "bigBossRoomExitDoor");
+            var barrel = AppSupportFunctions.TilesAt(passage.Position, area).Single(o => o.Type == MapObjectType.BreakableTreasure);
+            Assert.True(passage.IsHidden);
+            Assert.False(StairsReachable(area, hero.Position));
+
+            TouchFromBeside(hero, barrel);
+            Assert.True(barrel.IsBroken);
+            Assert.False(passage.IsHidden);
+            Assert.True(hero.ActionsRemaining > 0 || AppData.Session.HeroTurnRef == hero);
+
+            GameDriver.TapCell(passage.Position.X, passage.Position.Y);
+            GameDriver.WaitIdle();
+            Assert.True(Math.Abs(hero.Position.X - exit.Position.X) <= 2 && Math.Abs(hero.Position.Y - exit.Position.Y) <= 2, "the hero is in the boss complex");
+            Assert.True(StairsReachable(area, hero.Position), "the stairs can be reached");
+        }
+
+        [Fact]
+        public void AJammedDoorOpensOnlyOnAGoodRollOfItsDie()
+        {
+            var hero = Continue("RandomAdventure1.xml", "Barbarian", "DwarfHero");
+            var other = AppData.Session.HeroRefs[1];
+            var door = hero.MapAreaRef.MapObjects.First(o => o.ScriptRefs != null && o.ScriptRefs.Contains("DoorJammed") && FreeFloorBeside(o).Any());
+            var seeds = Enumerable.Range(1, 100).Select(s => s << 20).ToList();
+            int low = seeds.First(s => new CustomRandom(s).Next(1, 7) <= 3);
+            int high = seeds.First(s => new CustomRandom(s).Next(1, 7) >= 4);
+
+            var start = hero.Position;
+            AppData.Session.Random = new CustomRandom(low);
+            TouchFromBeside(hero, door);
+            Assert.Equal(new CustomRandom(low).Next(1, 7), AppData.Session.Data.RollNumbers.Single());
+            Assert.False(door.IsOpen);
+
+            // The roll took the hero's action; the other hero steps in and tries.
+            AppSupportFunctions.AlterPosition(hero, start);
+
+            AppData.Session.Random = new CustomRandom(high);
+            TouchFromBeside(other, door);
+            Assert.Equal(new CustomRandom(high).Next(1, 7), AppData.Session.Data.RollNumbers.Single());
+            Assert.True(door.IsOpen);
         }
 
         [Fact]

@@ -4224,8 +4224,9 @@ namespace DarkQuestSilverlight
 		}
 
 		/// <summary>
-		/// Builds a random 64x64 area. Wall, floor, start and door tiles become template objects.
-		/// Monster tiles are skipped.
+		/// Builds a random 64x64 area. Wall, floor, start and door tiles become template objects,
+		/// with their templates' script refs as CreateGameObjectFromXml gives them. Monster tiles
+		/// are skipped.
 		/// </summary>
 		public static void CreateMapFromAlgorithmInterconnectedRooms(Map map)
 		{
@@ -4280,6 +4281,12 @@ namespace DarkQuestSilverlight
 							targets.MapArea = area;
 							targets.Activator = mapObject;
 							targets.PointofInterest0 = mapObject.Position;
+							ScriptComponent script = CreateScriptRefComponent(mapObject, map);
+							if (script != null)
+							{
+								script.ClearValues(targets.Activator, targets.MapArea);
+								script.RaiseEvent(AdvancedScriptEventId.OnCreate);
+							}
 						}
 						break;
 

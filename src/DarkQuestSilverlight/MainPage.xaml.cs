@@ -49,6 +49,15 @@ namespace DarkQuestSilverlight
             this.resumeGameButton.MouseLeftButtonUp += this.OnButtonClick;
             this.openEncyclopediaFromOptionsButton.MouseLeftButtonUp += this.OnButtonClick;
             this.buyFullVersionOptionMenu.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionSound.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionMusic.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionCamera.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionConfirmMoves.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionShowPathRadius.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionGameRules.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionRestart.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionQuit.MouseLeftButtonUp += this.OnButtonClick;
+            this.menuOptionContinue.MouseLeftButtonUp += this.OnButtonClick;
 
             // The back hint starts hidden and fully transparent.
             this.XboxGoBack.Visibility = System.Windows.Visibility.Collapsed;
