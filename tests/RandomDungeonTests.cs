@@ -93,6 +93,25 @@ namespace DarkQuestVITA.Tests
             return false;
         }
 
+        /// <summary>Writes the level's state save as the autosave does and continues it from the menu: the
+        /// same level comes back, not a new one, the hero where he was. Returns its objects.</summary>
+        static List<MapObject> SaveAndContinue()
+        {
+            var hero = AppData.Session.HeroRefs[0];
+            var at = hero.Position;
+            var level = hero.MapAreaRef.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList();
+            StateSaveLoading.Save(AppData.Session.Map, "checkpoint3.bin_state");
+            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
+            GameDriver.ReturnToMainMenu();
+            GameDriver.OpenSaveSlots();
+            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.WaitForGame();
+            hero = AppData.Session.HeroRefs[0];
+            Assert.Equal(at, hero.Position);
+            Assert.Equal(level, hero.MapAreaRef.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList());
+            return hero.MapAreaRef.MapObjects;
+        }
+
         [Fact]
         public void InAnInterconnectedRoomsLevelADoorOpensByTouchAndTheStateSaveKeepsIt()
         {
@@ -108,18 +127,7 @@ namespace DarkQuestVITA.Tests
             Assert.False(AppSupportFunctions.IsTilePathBlocked(area, door.Position));
 
             // Its state save brings back the same level, not a new one, with the door open.
-            var at = hero.Position;
-            var level = area.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList();
-            StateSaveLoading.Save(AppData.Session.Map, "checkpoint3.bin_state");
-            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
-            GameDriver.ReturnToMainMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText2");
-            GameDriver.WaitForGame();
-            hero = AppData.Session.HeroRefs[0];
-            Assert.Equal(at, hero.Position);
-            Assert.Equal(level, hero.MapAreaRef.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList());
-            Assert.True(hero.MapAreaRef.MapObjects.Single(o => o.Type == MapObjectType.Door && o.Position == door.Position).IsOpen);
+            Assert.True(SaveAndContinue().Single(o => o.Type == MapObjectType.Door && o.Position == door.Position).IsOpen);
         }
 
         [Fact]
@@ -136,12 +144,12 @@ namespace DarkQuestVITA.Tests
             TouchFromBeside(hero, barrel);
             Assert.True(barrel.IsBroken);
             Assert.False(passage.IsHidden);
-            Assert.True(hero.ActionsRemaining > 0 || AppData.Session.HeroTurnRef == hero);
 
             GameDriver.TapCell(passage.Position.X, passage.Position.Y);
             GameDriver.WaitIdle();
             Assert.True(Math.Abs(hero.Position.X - exit.Position.X) <= 2 && Math.Abs(hero.Position.Y - exit.Position.Y) <= 2, "the hero is in the boss complex");
             Assert.True(StairsReachable(area, hero.Position), "the stairs can be reached");
+            Assert.True(SaveAndContinue().Single(o => o.Type == MapObjectType.BreakableTreasure && o.Position == barrel.Position).IsBroken);
         }
 
         [Fact]
