@@ -37,14 +37,10 @@ namespace DarkQuestVITA.Tests
         static void ContinueWith(int slot, params CheckpointHeroData[] heroes)
         {
             GameDriver.ReturnToMainMenu();
-            GameDriver.ClearSlot(slot);
-            var save = new CheckpointData { SaveFileName = "checkpoint" + slot + ".bin", AdventureId = "DemoAdventure.xml", MapAreaId = "" };
+            var save = new CheckpointData { AdventureId = "DemoAdventure.xml", MapAreaId = "" };
             save.Heroes.AddRange(heroes);
-            save.SaveToDisk();
-            save.SaveToDiskAfterVillage();
-            Page.MainMenuControl.UpdateSlotMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText" + (slot - 1));
+            GameDriver.WriteSave(slot, save);
+            GameDriver.OpenSlot(slot);
             GameDriver.WaitForGame();
             GameDriver.WaitIdle();
         }

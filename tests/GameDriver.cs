@@ -150,13 +150,30 @@ namespace DarkQuestVITA.Tests
             RunUntil(() => Page.MainMenuControl.GridContinueSlotsScreen.Opacity >= 1, 10, "the save slots");
         }
 
+        /// <summary>From the main menu: Play, then the slot (its Continue, or a new game when it is empty).</summary>
+        public static void OpenSlot(int slot)
+        {
+            OpenSaveSlots();
+            TapElement("ContinueGameText" + (slot - 1));
+        }
+
+        /// <summary>Empties a slot, writes its checkpoint and "_village" save as the game writes them, and
+        /// refreshes the slots.</summary>
+        public static void WriteSave(int slot, CheckpointData save)
+        {
+            ClearSlot(slot);
+            save.SaveFileName = "checkpoint" + slot + ".bin";
+            save.SaveToDisk();
+            save.SaveToDiskAfterVillage();
+            Page.MainMenuControl.UpdateSlotMenu();
+        }
+
         /// <summary>Empties a slot, then by touches: Play, the slot, the hero intro, accept; waits for the dungeon.</summary>
         public static void StartNewGame(int slot)
         {
             ReturnToMainMenu();
             ClearSlot(slot);
-            OpenSaveSlots();
-            TapElement("ContinueGameText" + (slot - 1));
+            OpenSlot(slot);
             RunUntil(() => AppData.State == AppState.Cutscene && AppData.Cutscene == CutsceneId.HeroIntro && Settled, 20, "the hero intro");
             TapElement("HeroIntroAccepText");
             WaitForGame();

@@ -184,13 +184,10 @@ namespace DarkQuestVITA.Tests
         public void InTheVillageThePanelOpensWithoutTheCheckpointAndQuitsToTheMenu()
         {
             GameDriver.ReturnToMainMenu();
-            GameDriver.ClearSlot(3);
-            var save = new CheckpointData { SaveFileName = "checkpoint3.bin", AdventureId = "DemoAdventure.xml", MapAreaId = "", IsInVillage = true };
+            var save = new CheckpointData { AdventureId = "DemoAdventure.xml", MapAreaId = "", IsInVillage = true };
             save.Heroes.Add(new CheckpointHeroData { Id = "Barbarian", Health = 8 });
-            save.SaveToDisk();
-            Page.MainMenuControl.UpdateSlotMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.WriteSave(3, save);
+            GameDriver.OpenSlot(3);
             GameDriver.RunUntil(() => AppData.Cutscene == CutsceneId.Village && GameDriver.Settled, 20, "the village");
 
             OpenPausePanel();

@@ -36,14 +36,10 @@ namespace DarkQuestVITA.Tests
         static MapObject Continue(string adventure, params string[] heroes)
         {
             GameDriver.ReturnToMainMenu();
-            GameDriver.ClearSlot(3);
-            var save = new CheckpointData { SaveFileName = "checkpoint3.bin", AdventureId = adventure, MapAreaId = "" };
+            var save = new CheckpointData { AdventureId = adventure, MapAreaId = "" };
             foreach (var id in heroes) save.Heroes.Add(new CheckpointHeroData { Id = id, Health = 7 });
-            save.SaveToDisk();
-            save.SaveToDiskAfterVillage();
-            GameDriver.Page.MainMenuControl.UpdateSlotMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.WriteSave(3, save);
+            GameDriver.OpenSlot(3);
             GameDriver.WaitForGame();
             GameDriver.WaitIdle();
             var hero = AppData.Session.HeroRefs[0];
@@ -103,8 +99,7 @@ namespace DarkQuestVITA.Tests
             StateSaveLoading.Save(AppData.Session.Map, "checkpoint3.bin_state");
             GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
             GameDriver.ReturnToMainMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.OpenSlot(3);
             GameDriver.WaitForGame();
             hero = AppData.Session.HeroRefs[0];
             Assert.Equal(at, hero.Position);

@@ -9,15 +9,12 @@ namespace DarkQuestVITA.Tests
     {
         static MainPage Page { get { return GameDriver.Page; } }
 
-        /// <summary>Writes a slot's checkpoint and "_village" save as the game writes them, then refreshes the slots.</summary>
+        /// <summary>Writes a slot's save of the first adventure with the Barbarian, as the game writes it.</summary>
         static void WriteSave(int slot, bool inVillage, int gold)
         {
-            GameDriver.ClearSlot(slot);
-            var save = new CheckpointData { SaveFileName = "checkpoint" + slot + ".bin", AdventureId = "DemoAdventure.xml", MapAreaId = "", IsInVillage = inVillage, Gold = gold };
+            var save = new CheckpointData { AdventureId = "DemoAdventure.xml", MapAreaId = "", IsInVillage = inVillage, Gold = gold };
             save.Heroes.Add(new CheckpointHeroData { Id = "Barbarian", Health = 8 });
-            save.SaveToDisk();
-            save.SaveToDiskAfterVillage();
-            Page.MainMenuControl.UpdateSlotMenu();
+            GameDriver.WriteSave(slot, save);
         }
 
         [Fact]
@@ -47,8 +44,7 @@ namespace DarkQuestVITA.Tests
             GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
 
             GameDriver.ReturnToMainMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText1");
+            GameDriver.OpenSlot(2);
             GameDriver.WaitForGame();
             Assert.Equal("Barbarian", AppData.Session.HeroRefs[0].Id);
             Assert.Equal(new GridCell(4, 4), AppData.Session.HeroRefs[0].Position);
@@ -60,8 +56,7 @@ namespace DarkQuestVITA.Tests
         {
             GameDriver.ReturnToMainMenu();
             WriteSave(3, true, 150);
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.OpenSlot(3);
             GameDriver.RunUntil(() => AppData.State == AppState.Cutscene && AppData.Cutscene == CutsceneId.Village && GameDriver.Settled, 20, "the village");
             Assert.Equal(Visibility.Visible, Page.CutsceneControl.VillageScreen.Visibility);
             Assert.Equal("Barbarian", AppData.Session.HeroRefs[0].Id);

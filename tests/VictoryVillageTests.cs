@@ -19,14 +19,10 @@ namespace DarkQuestVITA.Tests
         static void ContinueSlot3(string adventure, bool inVillage, int gold, int health, params string[] heroes)
         {
             GameDriver.ReturnToMainMenu();
-            GameDriver.ClearSlot(3);
-            var save = new CheckpointData { SaveFileName = "checkpoint3.bin", AdventureId = adventure, MapAreaId = "", IsInVillage = inVillage, Gold = gold };
+            var save = new CheckpointData { AdventureId = adventure, MapAreaId = "", IsInVillage = inVillage, Gold = gold };
             foreach (var id in heroes) save.Heroes.Add(new CheckpointHeroData { Id = id, Health = health });
-            save.SaveToDisk();
-            save.SaveToDiskAfterVillage();
-            Page.MainMenuControl.UpdateSlotMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText2");
+            GameDriver.WriteSave(3, save);
+            GameDriver.OpenSlot(3);
             if (inVillage) WaitForVillage();
             else GameDriver.WaitForGame();
         }
@@ -73,8 +69,7 @@ namespace DarkQuestVITA.Tests
             StateSaveLoading.Save(AppData.Session.Map, "checkpoint" + slot + ".bin_state");
             GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
             GameDriver.ReturnToMainMenu();
-            GameDriver.OpenSaveSlots();
-            GameDriver.TapElement("ContinueGameText" + (slot - 1));
+            GameDriver.OpenSlot(slot);
             GameDriver.WaitForGame();
             GameDriver.TapCell(spot.Stairs.X, spot.Stairs.Y);
             WaitForResultButtons(InGameStateId.VictoryScreen);
