@@ -56,9 +56,9 @@ namespace CyroRix
                     float togo =  Helper.Lerp(0, 90 * Cycles, percent);
 
                     LerpValue = (float)Math.Sin(Helper.ToRadians(togo));
-                    // Stops only once sine reaches 1. With Cycles=2 that happens at 90 degrees, a
-                    // quarter of the way through, so the animation halts early.
-                    if (LerpValue >= 1)
+                    // Stops once the full time length has elapsed, so every cycle is
+                    // animated before going idle.
+                    if (percent >= 1)
                     {
                         State = StateId.Idle;
                     }
