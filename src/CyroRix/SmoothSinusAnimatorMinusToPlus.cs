@@ -63,12 +63,14 @@ namespace CyroRix
         public void PlayToMax()
         {
             State = StateId.RunningatMax;
+            LoopCounter = 0;
 
         }
 
         public void PlayToMin()
         {
             State = StateId.RunningAtMin;
+            LoopCounter = 0;
 
         }
 
@@ -86,8 +88,8 @@ namespace CyroRix
                         if (Loop) State = StateId.RunningatMax;
                         else State = StateId.WaitingAtMin;
                         LoopCounter++;
-                        // Overrides the looping choice once the count is met; LoopCounter is never
-                        // reset, so a later run will not stop on the same count.
+                        // Overrides the looping choice once the count is met; LoopCounter is reset
+                        // by PlayToMax and PlayToMin, so each run counts from zero.
                         if (MaxLoopTimes != 0 && MaxLoopTimes == LoopCounter) State = StateId.WaitingAtMin;
 
                     }
