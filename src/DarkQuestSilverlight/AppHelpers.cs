@@ -122,8 +122,8 @@ namespace DarkQuestSilverlight
             int baseX = cellX - copyFromX;
             int baseY = cellY - copyFromY;
 
-            int newx = copyFromWidth - cellY - 1;
-            int newy = copyFromY + cellX;
+            int newx = copyFromX + copyFromWidth - baseY - 1;
+            int newy = copyFromY + baseX;
             return new GridCell(newx, newy);
         }
 
@@ -462,7 +462,7 @@ namespace DarkQuestSilverlight
                     object value = field.GetValue(mapboject);
                     if (value != null)
                     {
-                        string valueStr = value.ToString();
+                        string valueStr = value is float ? ((float)value).ToString(System.Globalization.CultureInfo.InvariantCulture) : value.ToString();
                         // Only string[] passes IsEditableType as an array, and array covariance
                         // lets it cast to object[]. Items are joined with ", ", which the string[]
                         // reader in SetVariableFromField strips back off.
