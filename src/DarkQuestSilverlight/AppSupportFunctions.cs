@@ -68,7 +68,7 @@ namespace DarkQuestSilverlight
 					{
 						for (int h = 0; h < mapObject2.Size.Y; h++)
 						{
-							if (AreCellsWithinMaxRange(mapObject1.Position + new GridCell(i, j), mapObject2.Position + new GridCell(h, k), distance, allowDiagonals))
+							if (AreCellsWithinMaxRange(mapObject1.Position + new GridCell(i, j), mapObject2.Position + new GridCell(k, h), distance, allowDiagonals))
 							{
 								return true;
 							}
@@ -477,6 +477,8 @@ namespace DarkQuestSilverlight
 								continue;
 							SearchAndDisableSpellScripts(spell, spell.PerEventScripts[h], spell.TurnCreated, ref max);
 						}
+						if (max > 0 && spell.TurnCreated + max <= AppData.Session.Turn)
+							spellsToRemove.Add(spell);
 					}
 
 					for (int i1 = 0; i1 < spellsToRemove.Count; i1++)
@@ -1047,6 +1049,10 @@ namespace DarkQuestSilverlight
 						{
 							AppData.MonstersAIQueue.Remove(closestMonster);
 							priorityQue.Add(closestMonster);
+						}
+						else
+						{
+							break;
 						}
 
 						if (priorityQue.Count >= 14)
@@ -1963,7 +1969,7 @@ namespace DarkQuestSilverlight
 			{
 				App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(String.Format("Miss!"), attacker.Position);
 			}
-			else if (totalDamage <= defence)
+			else if (totalDamage <= 0)
 			{
 				App.Singleton.MainPage.GameControl.MapControl.PlayNewTextEffect(String.Format("Blocked!"), defender.Position);
 			}
@@ -2385,7 +2391,7 @@ namespace DarkQuestSilverlight
 		public static bool IsTileVoid(MapArea mapArea, GridCell cell)
 		{
 			var test = AppHelpers.GetSingleMapRelativeIndex(cell, mapArea);
-			if (test < 0 || test >= mapArea.MapObjects.Count)
+			if (test < 0 || test >= mapArea.Tiles.Length)
 				return true;
 			return false;
 		}
@@ -2664,7 +2670,7 @@ namespace DarkQuestSilverlight
 					MapObject mapObject = targets.MapArea.MapObjects[i];
 					if (mapObject.Type != MapObjectType.Character)
 						continue;
-					if (!AreFriends(mapObject, targets.MapArea.MapObjects[i]))
+					if (!AreFriends(mapObject, targets.Activator))
 						continue;
 					if (mapObject.Position != targets.PointofInterest0)
 						continue;
