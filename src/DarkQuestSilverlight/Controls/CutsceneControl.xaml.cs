@@ -306,6 +306,10 @@ namespace DarkQuestSilverlight.Controls {
 				}
 			}
 			
+			for (int i = listCount; i < ShopPanelList.Children.Count; i++) {
+				ShopPanelList.Children[i].Visibility=Visibility.Collapsed;
+				ShopPanelList.Children[i].Opacity=0;
+			}
 			for (int i = 0; i < listCount; i++) {
 				Grid g=ShopPanelList.Children[i] as Grid;
 				g.Margin=new Thickness(0,0,0,0);
