@@ -413,7 +413,7 @@ namespace DarkQuestSilverlight.Controls
                     else if(rand == 2) ScriptComponent.CharacterTalk(leader, "I used my action for this turn!");
                     return;
                 }
-                else if(powerComponent.Charges <= 0)
+                else if(powerComponent != null && powerComponent.Charges <= 0)
                 {
                     ScriptComponent.CharacterTalk(leader, "I already used this power once!");
                     return;
