@@ -308,9 +308,12 @@ namespace DarkQuestSilverlight.Controls
 										if (objsOnTile[cOn].IsCharmedThisTurn) color = System.Windows.Controls.Color.FromArgb(225, 0, 255, 0);
 										else if (objsOnTile[cOn].IsBlindedThisTurn) color = System.Windows.Controls.Color.FromArgb(225, 128, 128, 128);
 
-										HighlightObjectPool[HighlightObjectPool.Count - 1].MapObject = objsOnTile[cOn];
-										HighlightObjectPool[HighlightObjectPool.Count - 1].Color = color;
-										HighlightObjectPool[HighlightObjectPool.Count - 1].ShowName = true;
+										if (HighlightObjectPool.Count > 0)
+										{
+											HighlightObjectPool[HighlightObjectPool.Count - 1].MapObject = objsOnTile[cOn];
+											HighlightObjectPool[HighlightObjectPool.Count - 1].Color = color;
+											HighlightObjectPool[HighlightObjectPool.Count - 1].ShowName = true;
+										}
 
 										AddHighlightObject(objsOnTile[cOn], color, true);
 									}
