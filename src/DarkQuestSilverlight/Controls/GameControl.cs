@@ -141,7 +141,6 @@ namespace DarkQuestSilverlight.Controls
 				beltSlot.MouseLeftButtonUp += new MouseButtonEventHandler(border_MouseLeftButtonUp);
 			}
 			stoneHourglass.MouseLeftButtonUp += new MouseButtonEventHandler(OnButtonClick);
-			ChatIcon.MouseLeftButtonUp += new MouseButtonEventHandler(OnButtonClick);
 			ConnectionMessageButton.MouseLeftButtonUp += new MouseButtonEventHandler(OnButtonClick);
 			CancelActionButton.MouseLeftButtonUp += new MouseButtonEventHandler(OnButtonClick);
 			CancelTooltipButton.MouseLeftButtonUp += new MouseButtonEventHandler(OnButtonClick);
