@@ -420,6 +420,7 @@ namespace DarkQuestSilverlight.Controls
 				AppAudio.PlaySfx(SoundId.InterfaceClick);
 
 				MenuState = MainMenuStatusId.SelectMultiplayerMode;
+				AppData.SelectedAdventureToPlay = "TombTreasuresAdventure.xml";
 			}
 			else if ((sender == goBackFromSelectMapType))
 			{
