@@ -140,7 +140,7 @@ namespace DarkQuestSilverlight.Controls
 
             // Each entry is one quarter of the shared overlay texture.
             this.MovementOverlayTextureCoordinates[0] = new TextureCoordinate(0.0f, 0.5f, 0.5f, 1.0f);
-            this.MovementOverlayTextureCoordinates[1] = new TextureCoordinate(0.5f, 1.0f, 0.0f, 0.5f);
+            this.MovementOverlayTextureCoordinates[1] = new TextureCoordinate(0.5f, 0.0f, 1.0f, 0.5f);
             this.MovementOverlayTextureCoordinates[2] = new TextureCoordinate(0.0f, 0.0f, 0.5f, 0.5f);
             this.MovementOverlayTextureCoordinates[3] = new TextureCoordinate(0.5f, 0.5f, 1.0f, 1.0f);
 
