@@ -636,7 +636,7 @@ namespace DarkQuestSilverlight.Controls
                             // Texture coordinates are normalised to the 0 to 1 range of the atlas.
                             // X and Z give the tile's left and right edges, and Y and W give its
                             // top and bottom edges.
-                            presentator.TexCoordX = (mapObject.TileIndex.X * (width / mapObject.AtlasHeight)) / width;
+                            presentator.TexCoordX = (mapObject.TileIndex.X * (width / mapObject.AtlasWidth)) / width;
                             presentator.TexCoordY = (mapObject.TileIndex.Y * (height / mapObject.AtlasHeight)) / height;
                             presentator.TexCoordZ = presentator.TexCoordX + (width / mapObject.AtlasWidth) / width;
                             presentator.TexCoordW = presentator.TexCoordY + (height / mapObject.AtlasHeight) / height;
@@ -797,8 +797,8 @@ namespace DarkQuestSilverlight.Controls
 
         /// <summary>
         /// Removes the presentator and its attachments from the node that holds them. A branch node
-        /// does not track which child has the object, so it asks all four children. The layer rules
-        /// must stay the same as in Add, or the lookup misses.
+        /// removes what it holds itself; it does not track which child has the rest, so it asks
+        /// all four children. The layer rules must stay the same as in Add, or the lookup misses.
         /// </summary>
         public void Remove(MapobjectPresentator presentator)
         {
@@ -807,7 +807,7 @@ namespace DarkQuestSilverlight.Controls
             {
                 DrawLayers[17].Remove(presentator);
             }
-            else if (Children == null || mapObject.Type == MapObjectType.Character)
+            else if (Children == null || mapObject.Type == MapObjectType.Character || Array.IndexOf(DrawLayers, presentator.DrawLayerRef) >= 0)
             {
                 if (mapObject.Layer == MapLayerId.Floor && mapObject.AtlasImage != null)
                     DrawLayers[1].Remove(presentator);
