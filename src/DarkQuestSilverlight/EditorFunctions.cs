@@ -168,11 +168,13 @@ namespace DarkQuestSilverlight
 				if (roomX == totalRoomsX - 1)
 				{
 					baseTiles[5] =  "DungeonWall";
+					specialTiles[5] = null;
 				}
 
 				if (roomY == totalRoomsY - 1)
 				{
 					baseTiles[7] = "DungeonWall";
+					specialTiles[7] = null;
 				}
 			}
 		}
