@@ -671,6 +671,7 @@ namespace DarkQuestSilverlight
                         {
                             this.lastCheckpointButton.IsHitTestVisible = false;
                             this.lastCheckpointButton.Parent.Opacity = 0.5f;
+                            this.menuOptionRestart.Visibility = Visibility.Collapsed;
                         }
 
                         // The game page is reset only when first entering the Game state, not on
