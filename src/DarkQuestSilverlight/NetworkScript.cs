@@ -586,7 +586,10 @@ namespace DarkQuestSilverlight
             {
                 int bytesReceived = Socket.EndReceive(ar);
 
-                if(bytesReceived >= 4)
+                if(bytesReceived <= 0)
+                    return;
+
+                if(bytesReceived > 0)
                 {
                     for(int i = 0; i < bytesReceived; i++)
                     {
