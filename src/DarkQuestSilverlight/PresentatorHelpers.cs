@@ -162,6 +162,7 @@ namespace DarkQuestSilverlight
                 BitmapImage bitmap = LoadBitmap(path);
 
                 image.Source = bitmap;
+                if (bitmap == null) return;
                 // The element size is set to the texture's pixel size, so any layout size set
                 // earlier is overwritten.
                 image.ActualHeight = image.Height = bitmap.PixelHeight;
