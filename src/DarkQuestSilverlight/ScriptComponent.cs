@@ -37,7 +37,8 @@ namespace DarkQuestSilverlight
 		/// <summary>
 		/// Walks one script node. A "ConditionalEntry" or "Function" node runs itself, and a "Roll"
 		/// node runs its matching "RollNumber" children. After that, the node's "Function" and
-		/// "Roll" children are always walked, whatever type the node itself has.
+		/// "Roll" children are walked, except the "Function" children of a "RandomEntry" function,
+		/// which RandomEntry runs itself.
 		/// </summary>
 		private void RecursiveFunctionCall(XmlData function)
 		{
@@ -95,7 +96,7 @@ namespace DarkQuestSilverlight
 			// as a statement.
 			for (int i = 0; i < function.Children.Count; i++)
 			{
-				if (function.Children[i].Type == "Function" || function.Children[i].Type == "Roll")
+				if ((function.Children[i].Type == "Function" && !(function.Type == "Function" && function.GetValue("Id") == "RandomEntry")) || function.Children[i].Type == "Roll")
 				{
 					RecursiveFunctionCall(function.Children[i]);
 				}
