@@ -146,9 +146,9 @@ namespace DarkQuestSilverlight
         private static bool WriteToMapOnly;
 
         /// <summary>
-        /// The worker loop. It sleeps while Map is null, and on each pass it serializes the queued
-        /// map and writes the binary save. All of this happens under LockObject, so Save blocks
-        /// until the current write finishes.
+        /// The worker loop. It sleeps while Map is null, and on each pass it writes the map text
+        /// that Save built into the binary save. All of this happens under LockObject, so Save
+        /// blocks until the current write finishes.
         /// </summary>
         public static void AsyncSaving()
         {
@@ -165,9 +165,8 @@ namespace DarkQuestSilverlight
                 {
                     try
                     {
-                        // Serializing happens here under the lock, but the map itself is still
-                        // read while the game may be changing it.
-                        WriteMapToTextBuilder(Map);
+                        // TextBuilder already holds the map text, built by Save on the calling
+                        // thread.
 
                         FileStream saveStream = new FileStream(SaveFileName, FileMode.Create);
                         if (saveStream != null)
@@ -340,8 +339,8 @@ namespace DarkQuestSilverlight
         }
 
         /// <summary>
-        /// Only queues the save. The path is fixed under /Documents/. A later call before the
-        /// thread wakes replaces the pending map and file name.
+        /// Builds the map text on the calling thread and queues the file write. The path is fixed
+        /// under /Documents/. A later call before the thread wakes replaces the pending map and file name.
         /// </summary>
         public static void Save(Map map, string fileName)
         {
@@ -349,6 +348,7 @@ namespace DarkQuestSilverlight
 
             lock (LockObject)
             {
+                WriteMapToTextBuilder(map);
                 IsSaving = true;
                 SaveFileName = fileName;
                 Map = map;
