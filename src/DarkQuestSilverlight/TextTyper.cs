@@ -79,9 +79,10 @@ namespace DarkQuestSilverlight
 				float timeDelta = (float)elapsedTimeStart - LastTimeTyped;
 				if (timeDelta >= Speed)
 				{
-					CurrentWord += TextToType[CharacterIndex];
+					if (CharacterIndex < TextToType.Length)
+						CurrentWord += TextToType[CharacterIndex];
 					// A leading space on a word is dropped so words do not start with a blank.
-					if (CurrentWord == " ")
+					if (CurrentWord == " " || (CurrentWord == "\n" && CharacterIndex > 0))
 						CurrentWord = "";
 					CharacterIndex++;
 					bool addWord = false;
