@@ -635,12 +635,19 @@ namespace System.Windows
 
                                 string[] parts2 = pair.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-                                // CornerRadius values are read in the order BottomLeft,
-                                // BottomRight, TopLeft, TopRight.
-                                if (parts2.Length > 0) margin.BottomLeft = ParseCultureFloat(parts2[0]);
-                                if (parts2.Length > 1) margin.BottomRight = ParseCultureFloat(parts2[1]);
-                                if (parts2.Length > 2) margin.TopLeft = ParseCultureFloat(parts2[2]);
-                                if (parts2.Length > 3) margin.TopRight = ParseCultureFloat(parts2[3]);
+                                // CornerRadius takes one value for all corners, or values in the
+                                // order TopLeft, TopRight, BottomRight, BottomLeft.
+                                if (parts2.Length == 1)
+                                {
+                                    margin.TopLeft = margin.TopRight = margin.BottomRight = margin.BottomLeft = ParseCultureFloat(parts2[0]);
+                                }
+                                else
+                                {
+                                    if (parts2.Length > 0) margin.TopLeft = ParseCultureFloat(parts2[0]);
+                                    if (parts2.Length > 1) margin.TopRight = ParseCultureFloat(parts2[1]);
+                                    if (parts2.Length > 2) margin.BottomRight = ParseCultureFloat(parts2[2]);
+                                    if (parts2.Length > 3) margin.BottomLeft = ParseCultureFloat(parts2[3]);
+                                }
 
                                 argument.SetValue(instance, margin, null);
 
