@@ -38,7 +38,7 @@ namespace XNAClient
     }
 
     public static Color White = new Color() { A = 255, R = 255, G = 255, B = 255 };
-    public static Color Black = new Color() { A = 0, R = 0, G = 0, B = 255 };
+    public static Color Black = new Color() { A = 255, R = 0, G = 0, B = 0 };
 
     public static Color FromArgb(float a, float r, float g, float b)
     {
