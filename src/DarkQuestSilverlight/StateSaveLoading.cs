@@ -515,9 +515,9 @@ namespace DarkQuestSilverlight
         {
             TextBuilder.Append(id);
             TextBuilder.Append(GCHelperEqualsDiv);
-            TextBuilder.Append(value.X);
+            TextBuilder.Append(value.X.ToString(System.Globalization.CultureInfo.InvariantCulture));
             TextBuilder.Append(GCHelperComma);
-            TextBuilder.Append(value.Y);
+            TextBuilder.Append(value.Y.ToString(System.Globalization.CultureInfo.InvariantCulture));
             TextBuilder.Append(GCHelperDiv);
         }
         private static void HelperWriteXmlBeginChildren()
