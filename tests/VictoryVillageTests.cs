@@ -190,6 +190,11 @@ namespace DarkQuestVITA.Tests
         {
             ContinueSlot3("Adventure2.xml", true, 150, 3, "Barbarian", "Wizard");
             GameDriver.TapElement("VillageSelectTavernNPCCanvas");
+            // The offer is typed with its one line break, as written.
+            var typer = Village.TextTyper;
+            GameDriver.RunUntil(() => typer.CharacterIndex >= typer.TextToType.Length, 20, "the offer");
+            Assert.Contains("\nWhat do you say?", typer.TextToType);
+            Assert.Equal(typer.TextToType, typer.TextTyped);
             GameDriver.TapOn(Village.acceptMissionButton);
             Assert.Equal(10, AppData.Session.PartyGold);
             Assert.Equal(new[] { 9, 5 }, AppData.Session.HeroRefs.Select(h => h.Health));
@@ -244,6 +249,13 @@ namespace DarkQuestVITA.Tests
             GameDriver.TapOn(Village.closeShopTextButton);
             GameDriver.TapElement("VillageSelectSpellsNPCCanvas");
             GameDriver.TapOn(Village.adviceButton);
+            Assert.Equal(new[] { "Firebolt" }, ShopRows(1));
+
+            // The barbarian carries nothing, so no row is left with the wizard's goods.
+            GameDriver.TapElement("shopHero0");
+            GameDriver.Frames(5);
+            Assert.Equal(Visibility.Collapsed, Village.ShopPanelList.Children[0].Visibility);
+            GameDriver.TapElement("shopHero1");
             Assert.Equal(new[] { "Firebolt" }, ShopRows(1));
             GameDriver.TapOn(Village.ShopPanelList.Children[0]);
             GameDriver.TapOn(Village.buySellItemButton);
