@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DarkQuestVITA.Tests
 {
-    /// <summary>Victory, defeat and the game-completed credits (job 6); the village (job 7).</summary>
+    /// <summary>Victory, defeat and the game-completed credits; the village.</summary>
     public class VictoryVillageTests
     {
         static MainPage Page { get { return GameDriver.Page; } }
