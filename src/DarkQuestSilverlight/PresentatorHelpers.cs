@@ -188,7 +188,7 @@ namespace DarkQuestSilverlight
                 {
                     string filename = @"\Application\Content\"+path.Substring(11).Replace('/', '\\');
 
-                    texture = texture = DarkQuestVITA.AppMain.LoadAsyncTexture(filename);
+                    texture = DarkQuestVITA.AppMain.LoadAsyncTexture(filename);
 
                     TextureCache.Add(path, texture);
                 }

@@ -439,7 +439,6 @@ namespace DarkQuestSilverlight
             {
                 TextBuilder.Append("SkillIds");
                 TextBuilder.Append("=\"");
-                string fout = "";
                 for (int i = 0; i < mapObjectRef.Items.Count; ++i)
                 {
                     if (i > 0)
@@ -450,7 +449,7 @@ namespace DarkQuestSilverlight
                     {
                         if (c > 0)
                             TextBuilder.Append(", ");
-                        fout += TextBuilder.Append(mapObjectRef.Items[i].Object.Id);
+                        TextBuilder.Append(mapObjectRef.Items[i].Object.Id);
                     }
                 }
                 TextBuilder.Append("\" ");
