@@ -40,10 +40,10 @@ namespace DarkQuestSilverlight.Controls
             Width = width;
             Height = height;
 
-            // Twenty lists, because layer ids are cast straight to indexes here. Index 1 holds
-            // atlas floor tiles, 15 shields, 16 weapons and attack sprites, 17 spell icons and
-            // untagged presentators, 18 health bars.
-            DrawLayers = new List<MapobjectPresentator>[20];
+            // One list per layer id, because layer ids are cast straight to indexes here. The
+            // Weapons list also holds attack sprites, and Effects holds spell icons and untagged
+            // presentators.
+            DrawLayers = new List<MapobjectPresentator>[(int)MapLayerId.Count];
             for (int i = 0; i < DrawLayers.Length; i++)
                 DrawLayers[i] = new List<MapobjectPresentator>(100);
             
@@ -805,26 +805,26 @@ namespace DarkQuestSilverlight.Controls
             MapObject mapObject = presentator.Tag as MapObject;
             if (mapObject == null)
             {
-                DrawLayers[17].Remove(presentator);
+                DrawLayers[(int)MapLayerId.Effects].Remove(presentator);
             }
             else if (Children == null || mapObject.Type == MapObjectType.Character || Array.IndexOf(DrawLayers, presentator.DrawLayerRef) >= 0)
             {
                 if (mapObject.Layer == MapLayerId.Floor && mapObject.AtlasImage != null)
-                    DrawLayers[1].Remove(presentator);
+                    DrawLayers[(int)MapLayerId.FloorAtlas].Remove(presentator);
                 else 
                     DrawLayers[(int)mapObject.Layer].Remove(presentator);
                 if (mapObject.PrimaryShieldPresentator != null)
                 {
-                    DrawLayers[15].Remove(mapObject.PrimaryShieldPresentator);
-                    DrawLayers[16].Remove(mapObject.PrimaryWeaponPresentator);
-                    DrawLayers[16].Remove(mapObject.PrimaryWeaponAttackPresentator);
+                    DrawLayers[(int)MapLayerId.Shields].Remove(mapObject.PrimaryShieldPresentator);
+                    DrawLayers[(int)MapLayerId.Weapons].Remove(mapObject.PrimaryWeaponPresentator);
+                    DrawLayers[(int)MapLayerId.Weapons].Remove(mapObject.PrimaryWeaponAttackPresentator);
                 }
 
                 if (mapObject.SpellIconPresentators != null)
                 {
                     for (int i = 0; i < mapObject.SpellIconPresentators.Length; i++)
                     {
-                        DrawLayers[17].Remove(mapObject.SpellIconPresentators[i]);
+                        DrawLayers[(int)MapLayerId.Effects].Remove(mapObject.SpellIconPresentators[i]);
                     }
                 }
 
@@ -832,7 +832,7 @@ namespace DarkQuestSilverlight.Controls
                 {
                     for (int i = 0; i < mapObject.HealthBarPresentators.Length; i++)
                     {
-                        DrawLayers[18].Remove(mapObject.HealthBarPresentators[i]);
+                        DrawLayers[(int)MapLayerId.Healthbars].Remove(mapObject.HealthBarPresentators[i]);
                     }
                 }
             }
@@ -855,18 +855,18 @@ namespace DarkQuestSilverlight.Controls
             MapObject mapObject = presentator.Tag as MapObject;
             if (mapObject == null)
             {
-                DrawLayers[17].Remove(presentator);
-                DrawLayers[17].Insert(0, presentator);
+                DrawLayers[(int)MapLayerId.Effects].Remove(presentator);
+                DrawLayers[(int)MapLayerId.Effects].Insert(0, presentator);
             }
             else if (Children == null || mapObject.Type == MapObjectType.Character)
             {
                 if (mapObject.Layer == MapLayerId.Floor && mapObject.AtlasImage != null)
                 {
-                    DrawLayers[1].Remove(presentator);
+                    DrawLayers[(int)MapLayerId.FloorAtlas].Remove(presentator);
                     if (firstTrueOrLastFalse)
-                        DrawLayers[1].Insert(0, presentator);
+                        DrawLayers[(int)MapLayerId.FloorAtlas].Insert(0, presentator);
                     else
-                        DrawLayers[1].Add(presentator);
+                        DrawLayers[(int)MapLayerId.FloorAtlas].Add(presentator);
                 }
                 else
                 {
@@ -878,23 +878,23 @@ namespace DarkQuestSilverlight.Controls
                 }
                 if (mapObject.PrimaryShieldPresentator != null)
                 {
-                    DrawLayers[15].Remove(mapObject.PrimaryShieldPresentator);
-                    DrawLayers[16].Remove(mapObject.PrimaryWeaponPresentator);
-                    DrawLayers[16].Remove(mapObject.PrimaryWeaponAttackPresentator);
+                    DrawLayers[(int)MapLayerId.Shields].Remove(mapObject.PrimaryShieldPresentator);
+                    DrawLayers[(int)MapLayerId.Weapons].Remove(mapObject.PrimaryWeaponPresentator);
+                    DrawLayers[(int)MapLayerId.Weapons].Remove(mapObject.PrimaryWeaponAttackPresentator);
                     if (firstTrueOrLastFalse)
                     {
-                        DrawLayers[15].Insert(0,
+                        DrawLayers[(int)MapLayerId.Shields].Insert(0,
                             mapObject.PrimaryShieldPresentator);
-                        DrawLayers[16].Insert(0,
+                        DrawLayers[(int)MapLayerId.Weapons].Insert(0,
                             mapObject.PrimaryWeaponPresentator);
-                        DrawLayers[16].Insert(0,
+                        DrawLayers[(int)MapLayerId.Weapons].Insert(0,
                             mapObject.PrimaryWeaponAttackPresentator);
                     }
                     else
                     {
-                        DrawLayers[15].Add(mapObject.PrimaryShieldPresentator);
-                        DrawLayers[16].Add(mapObject.PrimaryWeaponPresentator);
-                        DrawLayers[16].Add(mapObject.PrimaryWeaponAttackPresentator);
+                        DrawLayers[(int)MapLayerId.Shields].Add(mapObject.PrimaryShieldPresentator);
+                        DrawLayers[(int)MapLayerId.Weapons].Add(mapObject.PrimaryWeaponPresentator);
+                        DrawLayers[(int)MapLayerId.Weapons].Add(mapObject.PrimaryWeaponAttackPresentator);
                     }
                 }
 
@@ -902,15 +902,15 @@ namespace DarkQuestSilverlight.Controls
                 {
                     for (int i = 0; i < mapObject.SpellIconPresentators.Length; i++)
                     {
-                        DrawLayers[17].Remove(mapObject.SpellIconPresentators[i]);
+                        DrawLayers[(int)MapLayerId.Effects].Remove(mapObject.SpellIconPresentators[i]);
                         if (firstTrueOrLastFalse)
                         {
-                            DrawLayers[17].Insert(0,
+                            DrawLayers[(int)MapLayerId.Effects].Insert(0,
                                 mapObject.SpellIconPresentators[i]);
                         }
                         else
                         {
-                            DrawLayers[17].Add(mapObject.SpellIconPresentators[i]);
+                            DrawLayers[(int)MapLayerId.Effects].Add(mapObject.SpellIconPresentators[i]);
                         }
                     }
                 }
@@ -919,15 +919,15 @@ namespace DarkQuestSilverlight.Controls
                 {
                     for (int i = 0; i < mapObject.HealthBarPresentators.Length; i++)
                     {
-                        DrawLayers[18].Remove(mapObject.HealthBarPresentators[i]);
+                        DrawLayers[(int)MapLayerId.Healthbars].Remove(mapObject.HealthBarPresentators[i]);
                         if (firstTrueOrLastFalse)
                         {
-                            DrawLayers[18].Insert(0,
+                            DrawLayers[(int)MapLayerId.Healthbars].Insert(0,
                                 mapObject.HealthBarPresentators[i]);
                         }
                         else
                         {
-                            DrawLayers[18].Add(mapObject.HealthBarPresentators[i]);
+                            DrawLayers[(int)MapLayerId.Healthbars].Add(mapObject.HealthBarPresentators[i]);
                         }
                     }
                 }
@@ -951,8 +951,8 @@ namespace DarkQuestSilverlight.Controls
             MapObject mapObject = presentator.Tag as MapObject;
             if (mapObject == null)
             {
-                DrawLayers[17].Add(presentator);
-                presentator.DrawLayerRef = DrawLayers[17];
+                DrawLayers[(int)MapLayerId.Effects].Add(presentator);
+                presentator.DrawLayerRef = DrawLayers[(int)MapLayerId.Effects];
             }
             else
             {
@@ -1003,27 +1003,27 @@ namespace DarkQuestSilverlight.Controls
                     // here must match the one in Remove and SetDrawOrderAs. Floor tiles that use
                     // an atlas go to list 1 instead of the floor layer's own list.
                     if (mapObject.Layer == MapLayerId.Floor && mapObject.AtlasImage != null)
-                        presentator.DrawLayerRef = DrawLayers[1];
+                        presentator.DrawLayerRef = DrawLayers[(int)MapLayerId.FloorAtlas];
                     else
                         presentator.DrawLayerRef = DrawLayers[(int)mapObject.Layer];
                     presentator.DrawLayerRef.Add(presentator);
 
                     if (mapObject.PrimaryShieldPresentator != null)
                     {
-                        DrawLayers[15].Add(mapObject.PrimaryShieldPresentator);
-                        DrawLayers[16].Add(mapObject.PrimaryWeaponPresentator);
-                        DrawLayers[16].Add(mapObject.PrimaryWeaponAttackPresentator);
+                        DrawLayers[(int)MapLayerId.Shields].Add(mapObject.PrimaryShieldPresentator);
+                        DrawLayers[(int)MapLayerId.Weapons].Add(mapObject.PrimaryWeaponPresentator);
+                        DrawLayers[(int)MapLayerId.Weapons].Add(mapObject.PrimaryWeaponAttackPresentator);
 
-                        mapObject.PrimaryShieldPresentator.DrawLayerRef = DrawLayers[15];
-                        mapObject.PrimaryWeaponPresentator.DrawLayerRef = DrawLayers[16];
-                        mapObject.PrimaryWeaponAttackPresentator.DrawLayerRef = DrawLayers[16];
+                        mapObject.PrimaryShieldPresentator.DrawLayerRef = DrawLayers[(int)MapLayerId.Shields];
+                        mapObject.PrimaryWeaponPresentator.DrawLayerRef = DrawLayers[(int)MapLayerId.Weapons];
+                        mapObject.PrimaryWeaponAttackPresentator.DrawLayerRef = DrawLayers[(int)MapLayerId.Weapons];
                     }
                     if (mapObject.SpellIconPresentators != null)
                     {
                         for (int i = 0; i < mapObject.SpellIconPresentators.Length; i++)
                         {
-                            DrawLayers[17].Add(mapObject.SpellIconPresentators[i]);
-                            mapObject.SpellIconPresentators[i].DrawLayerRef = DrawLayers[17];
+                            DrawLayers[(int)MapLayerId.Effects].Add(mapObject.SpellIconPresentators[i]);
+                            mapObject.SpellIconPresentators[i].DrawLayerRef = DrawLayers[(int)MapLayerId.Effects];
                         }
                     }
 
@@ -1031,8 +1031,8 @@ namespace DarkQuestSilverlight.Controls
                     {
                         for (int i = 0; i < mapObject.HealthBarPresentators.Length; i++)
                         {
-                            DrawLayers[18].Add(mapObject.HealthBarPresentators[i]);
-                            mapObject.HealthBarPresentators[i].DrawLayerRef = DrawLayers[17];
+                            DrawLayers[(int)MapLayerId.Healthbars].Add(mapObject.HealthBarPresentators[i]);
+                            mapObject.HealthBarPresentators[i].DrawLayerRef = DrawLayers[(int)MapLayerId.Effects];
                         }
                     }
                 }
