@@ -848,7 +848,8 @@ namespace DarkQuestSilverlight.Controls
         /// <summary>
         /// Moves the presentator to the front of its layer list (when true) or the back (when
         /// false), along with its attachments. Items earlier in a list are drawn first, so they end
-        /// up underneath. The node is found the same way as in Remove.
+        /// up underneath. The node is found as in Remove, except that a branch asks only its
+        /// children; only characters, which the root holds, are reordered.
         /// </summary>
         public void SetDrawOrderAs(MapobjectPresentator presentator, bool firstTrueOrLastFalse)
         {
