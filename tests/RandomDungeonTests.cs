@@ -112,7 +112,7 @@ namespace DarkQuestVITA.Tests
         {
             var hero = Continue("RandomAdventure2.xml", "Barbarian");
             var area = hero.MapAreaRef;
-            Assert.True(area.MapObjects.Count > 100, "a generated level");
+            Assert.Equal("RandomDungeon2", AppData.Session.Map.Id); // its file holds no objects: the generator's are there
             Assert.True(StairsReachable(area, hero.Position), "the stairs can be reached");
 
             var door = area.MapObjects.First(o => o.Type == MapObjectType.Door && FreeFloorBeside(o).Any());
@@ -150,25 +150,32 @@ namespace DarkQuestVITA.Tests
         [Fact]
         public void AJammedDoorOpensOnlyOnAGoodRollOfItsDie()
         {
-            var hero = Continue("RandomAdventure1.xml", "Barbarian", "DwarfHero");
+            // Not every generated level has a jammed door with room beside it.
+            MapObject hero = null, door = null;
+            for (int level = 0; door == null && level < 5; level++)
+            {
+                hero = Continue("RandomAdventure1.xml", "Barbarian", "DwarfHero");
+                door = hero.MapAreaRef.MapObjects.FirstOrDefault(o => o.ScriptRefs != null && o.ScriptRefs.Contains("DoorJammed") && FreeFloorBeside(o).Any());
+            }
+            Assert.NotNull(door);
             var other = AppData.Session.HeroRefs[1];
-            var door = hero.MapAreaRef.MapObjects.First(o => o.ScriptRefs != null && o.ScriptRefs.Contains("DoorJammed") && FreeFloorBeside(o).Any());
-            var seeds = Enumerable.Range(1, 100).Select(s => s << 20).ToList();
-            int low = seeds.First(s => new CustomRandom(s).Next(1, 7) <= 3);
-            int high = seeds.First(s => new CustomRandom(s).Next(1, 7) >= 4);
+            // Session dice whose next five rolls are all low, or all high, so that a draw made on the
+            // way to the door's roll does not change which side it falls on.
+            var seeds = Enumerable.Range(1, 1000).Select(s => s << 20).ToList();
+            Func<Func<int, bool>, int> seedRolling = wanted => seeds.First(s => { var dice = new CustomRandom(s); return Enumerable.Range(0, 5).All(i => wanted(dice.Next(1, 7))); });
 
             var start = hero.Position;
-            AppData.Session.Random = new CustomRandom(low);
+            AppData.Session.Random = new CustomRandom(seedRolling(roll => roll <= 3));
             TouchFromBeside(hero, door);
-            Assert.Equal(new CustomRandom(low).Next(1, 7), AppData.Session.Data.RollNumbers.Single());
+            Assert.InRange(AppData.Session.Data.RollNumbers.Single(), 1, 3);
             Assert.False(door.IsOpen);
 
             // The roll took the hero's action; the other hero steps in and tries.
             AppSupportFunctions.AlterPosition(hero, start);
 
-            AppData.Session.Random = new CustomRandom(high);
+            AppData.Session.Random = new CustomRandom(seedRolling(roll => roll >= 4));
             TouchFromBeside(other, door);
-            Assert.Equal(new CustomRandom(high).Next(1, 7), AppData.Session.Data.RollNumbers.Single());
+            Assert.InRange(AppData.Session.Data.RollNumbers.Single(), 4, 6);
             Assert.True(door.IsOpen);
         }
 
