@@ -154,7 +154,7 @@ namespace DarkQuestSilverlight
         {
             while (true)
             {
-                if (Map == null)
+                while (Map == null)
                 {
                     _pauseEvent.WaitOne();
                 }
