@@ -168,6 +168,17 @@ namespace DarkQuestVITA.Tests
             Page.MainMenuControl.UpdateSlotMenu();
         }
 
+        /// <summary>Writes the dungeon's state save for the slot as the autosave does, then from the menu
+        /// continues the slot and waits for the dungeon.</summary>
+        public static void SaveStateAndContinue(int slot)
+        {
+            StateSaveLoading.Save(AppData.Session.Map, "checkpoint" + slot + ".bin_state");
+            RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
+            ReturnToMainMenu();
+            OpenSlot(slot);
+            WaitForGame();
+        }
+
         /// <summary>Empties a slot, then by touches: Play, the slot, the hero intro, accept; waits for the dungeon.</summary>
         public static void StartNewGame(int slot)
         {

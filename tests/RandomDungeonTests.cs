@@ -96,11 +96,7 @@ namespace DarkQuestVITA.Tests
             var hero = AppData.Session.HeroRefs[0];
             var at = hero.Position;
             var level = hero.MapAreaRef.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList();
-            StateSaveLoading.Save(AppData.Session.Map, "checkpoint3.bin_state");
-            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
-            GameDriver.ReturnToMainMenu();
-            GameDriver.OpenSlot(3);
-            GameDriver.WaitForGame();
+            GameDriver.SaveStateAndContinue(3);
             hero = AppData.Session.HeroRefs[0];
             Assert.Equal(at, hero.Position);
             Assert.Equal(level, hero.MapAreaRef.MapObjects.Select(o => o.Id + "@" + o.Position).OrderBy(o => o).ToList());

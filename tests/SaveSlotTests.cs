@@ -40,12 +40,7 @@ namespace DarkQuestVITA.Tests
             GameDriver.StartNewGame(2);
             // The autosave's state file, written with the hero moved on from the start location.
             AppSupportFunctions.AlterPosition(AppData.Session.HeroRefs[0], new GridCell(4, 4));
-            StateSaveLoading.Save(AppData.Session.Map, "checkpoint2.bin_state");
-            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
-
-            GameDriver.ReturnToMainMenu();
-            GameDriver.OpenSlot(2);
-            GameDriver.WaitForGame();
+            GameDriver.SaveStateAndContinue(2);
             Assert.Equal("Barbarian", AppData.Session.HeroRefs[0].Id);
             Assert.Equal(new GridCell(4, 4), AppData.Session.HeroRefs[0].Position);
             Assert.Equal("checkpoint2.bin", AppData.Checkpoint.SaveFileName);

@@ -66,11 +66,7 @@ namespace DarkQuestVITA.Tests
                     return tiles.Any(t => t.Type == MapObjectType.Floor) && !tiles.Any(t => t.IsPathBlocker);
                 });
             AppSupportFunctions.AlterPosition(hero, spot.Beside);
-            StateSaveLoading.Save(AppData.Session.Map, "checkpoint" + slot + ".bin_state");
-            GameDriver.RunUntil(() => !StateSaveLoading.IsSaving, 10, "the state save");
-            GameDriver.ReturnToMainMenu();
-            GameDriver.OpenSlot(slot);
-            GameDriver.WaitForGame();
+            GameDriver.SaveStateAndContinue(slot);
             GameDriver.TapCell(spot.Stairs.X, spot.Stairs.Y);
             WaitForResultButtons(InGameStateId.VictoryScreen);
         }
