@@ -1679,11 +1679,11 @@ namespace DarkQuestSilverlight
             if( destinationTeleporter != null )
             {
                 destinationTeleporter.IsHidden = false;
-                //find on destination teleporter all characters of the same team
+                //find on the teleporter all heroes, whichever of the hero teams they are in
                 List<MapObject> characters = AppHelpers.FindMapbojectsOnTile( teleporter.MapAreaRef, teleporter.Position.X, teleporter.Position.Y );
                 for( int i = 0; i < characters.Count; ++i )
                 {
-                    if( characters[ i ].Team != "HeroesA" )
+                    if( characters[ i ].CharacterType != CharacterTypeId.Hero )
                     {
                         continue;
                     }
