@@ -2571,13 +2571,12 @@ namespace DarkQuestSilverlight
 
                         App.Singleton.MainPage.GameControl.Reset();
 
-                        // OnStart is raised and the fade-in played only when starting in the first
-                        // area; loading into a later area skips the start script.
+                        // The fade-in, at whose end OnStart is raised, is played only when starting
+                        // in the first area; loading into a later area skips the start script.
                         if( sourceMap == AppData.Session.Map.Areas[ 0 ] )
                         {
                             AppData.Session.Map.Script.MapAreaRef = sourceMap;
 
-                            AppData.Session.Map.Script.RaiseEvent( AdvancedScriptEventId.OnStart );
                             AppData.Session.State = InGameStateId.FadingIn;
                         }
                         else
