@@ -158,6 +158,27 @@ namespace DarkQuestVITA.Tests
             Assert.Equal(5, a.Next(5, 5));
         }
 
+        [Fact]
+        public void AScriptsRandomGivesEveryValueFromMinToMax()
+        {
+            GameDriver.StartNewGame(3);
+            var hero = AppData.Session.HeroRefs[0];
+            var script = new ScriptComponent();
+            script.Scripts = AppHelpers.LoadXmlDataFromFileContents(new MemoryStream(Encoding.UTF8.GetBytes(
+                "<ScriptRef><Event Id=\"OnTrigger\"><Function Id=\"GainGold\"><Variable Id=\"character\" Value=\"Activator\" />" +
+                "<Variable Id=\"amount\"><Function Id=\"Random\"><Variable Id=\"min\" Value=\"1\" /><Variable Id=\"max\" Value=\"2\" /></Function></Variable>" +
+                "</Function></Event></ScriptRef>")));
+            script.ClearValues(hero, hero.MapAreaRef);
+            var gains = new HashSet<int>();
+            for (int i = 0; i < 40; i++)
+            {
+                int gold = AppData.Session.PartyGold;
+                script.RaiseEvent(AdvancedScriptEventId.OnTrigger);
+                gains.Add(AppData.Session.PartyGold - gold);
+            }
+            Assert.Equal(new[] { 1, 2 }, gains.OrderBy(g => g));
+        }
+
         class SelfRemovingUpdater : IComponentUpdate
         {
             public int Runs;

@@ -466,7 +466,7 @@ namespace DarkQuestSilverlight
 			else if (name == "StartCutscene") StartCutscene();
 			else if (name == "EndCutscene") EndCutscene();
 			else if (name == "JoinTeam") JoinTeam(character, team);
-			else if (name == "Random") returnVariable = AppData.Session.Random.Next(min, max);
+			else if (name == "Random") returnVariable = RandomValue(min, max);
 			else if (name == "DropCoins") DropCoins(gold, position);			
 			else if (name == "DropPower") DropPower(powerId, position);	
 			else if (name == "DropItem") DropItem(powerId, position);
