@@ -261,23 +261,22 @@ namespace DarkQuestSilverlight
                             break;
                     }
                 }
-                // Finished effect players are disposed in one pass and removed in a second, so the
-                // list is never changed while it is being indexed. This happens only while music
-                // is enabled.
-                for (int t = 0; t < UsedPlayers.Count; t++)
-                {
-                    if (UsedPlayers[t].Status == SoundStatus.Stop)
-                    {
-                        UsedPlayers[t].Dispose();
-                        RemovalHelpers.Add(UsedPlayers[t]);
-                    }
-                }
-                for (int t = 0; t < RemovalHelpers.Count; t++)
-                {
-                    UsedPlayers.Remove(RemovalHelpers[t]);
-                }
-                RemovalHelpers.Clear();
             }
+            // Finished effect players are disposed in one pass and removed in a second, so the
+            // list is never changed while it is being indexed, whether or not music is enabled.
+            for (int t = 0; t < UsedPlayers.Count; t++)
+            {
+                if (UsedPlayers[t].Status == SoundStatus.Stop)
+                {
+                    UsedPlayers[t].Dispose();
+                    RemovalHelpers.Add(UsedPlayers[t]);
+                }
+            }
+            for (int t = 0; t < RemovalHelpers.Count; t++)
+            {
+                UsedPlayers.Remove(RemovalHelpers[t]);
+            }
+            RemovalHelpers.Clear();
         }
 
         private static Sound[] Sounds = new Sound[32];
