@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
 using System.Windows;
 using DarkQuestSilverlight;
 using Xunit;
@@ -44,6 +47,42 @@ namespace DarkQuestVITA.Tests
             Assert.Equal("Barbarian", AppData.Session.HeroRefs[0].Id);
             Assert.Equal(new GridCell(4, 4), AppData.Session.HeroRefs[0].Position);
             Assert.Equal("checkpoint2.bin", AppData.Checkpoint.SaveFileName);
+        }
+
+        /// <summary>A map of two areas, each with a wall, as the game's map loader builds it.</summary>
+        static Map TwoAreas(string farFloor)
+        {
+            var xml = "<Map Name=\"Test\"><Area Id=\"A\"><MapObject Id=\"DungeonWall\" Position=\"0,0\" /><MapObject Id=\"DungeonFloor\" Position=\"1,0\" /></Area>" +
+                "<Area Id=\"B\"><MapObject Id=\"DungeonWall\" Position=\"5,5\" /><MapObject Id=\"DungeonFloor\" Position=\"" + farFloor + "\" /></Area></Map>";
+            var data = AppHelpers.LoadXmlDataFromFileContents(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+            var map = AppSupportFunctions.CreateMap(data);
+            map.XmlHeader = data;
+            return map;
+        }
+
+        static void SaveState(Map map)
+        {
+            StateSaveLoading.Save(map, "twoAreas_state");
+            Assert.True(SpinWait.SpinUntil(() => !StateSaveLoading.IsSaving, 10000), "the state save ends");
+        }
+
+        [Fact]
+        public void AStateSaveKeepsEachAreasWallsInThatAreaAndAFailedWriteKeepsTheLastSave()
+        {
+            GameDriver.StartNewGame(3);
+            var game = AppData.Session.Map;
+            StateSaveLoading.SaveStaticObjects(TwoAreas("6,6"), "twoAreas_state_static");
+            SaveState(TwoAreas("6,6"));
+            StateSaveLoading.Load("twoAreas_state", "twoAreas_state_static");
+            var areas = AppData.Session.Map.Areas;
+            Assert.Equal(new GridCell(0, 0), areas[0].MapObjects.Single(o => o.Type == MapObjectType.Wall).Position);
+            Assert.Equal(new GridCell(5, 5), areas[1].MapObjects.Single(o => o.Type == MapObjectType.Wall).Position);
+
+            // An area larger than the save's visibility buffer fails the write: the last save stays whole.
+            SaveState(TwoAreas("400,300"));
+            StateSaveLoading.Load("twoAreas_state", "twoAreas_state_static");
+            Assert.Equal(new GridCell(6, 6), AppData.Session.Map.Areas[1].MapObjects.Single(o => o.Type == MapObjectType.Floor).Position);
+            AppData.Session.Map = game;
         }
 
         [Fact]

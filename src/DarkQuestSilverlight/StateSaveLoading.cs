@@ -166,9 +166,10 @@ namespace DarkQuestSilverlight
                     try
                     {
                         // TextBuilder already holds the map text, built by Save on the calling
-                        // thread.
+                        // thread. It is written beside the save, which it replaces only once it is
+                        // complete, so a failed write leaves the last save as it was.
 
-                        FileStream saveStream = new FileStream(SaveFileName, FileMode.Create);
+                        FileStream saveStream = new FileStream(SaveFileName + ".tmp", FileMode.Create);
                         if (saveStream != null)
                         {
                             using (BinaryWriter fs = new BinaryWriter(saveStream))
@@ -207,6 +208,8 @@ namespace DarkQuestSilverlight
 
                                 fs.Close();
                             }
+                            File.Delete(SaveFileName);
+                            File.Move(SaveFileName + ".tmp", SaveFileName);
                         }
                     }
                     catch (System.Exception error)
@@ -227,8 +230,9 @@ namespace DarkQuestSilverlight
 
         /// <summary>
         /// Writes only walls, unknowns and decorations into a separate file, without tags: just
-        /// version, length and chars. Load splices this file into every saved state. TextBuilder is
-        /// swapped temporarily because the write helpers always append to it.
+        /// version, length and chars. Each area's objects after the first follow a "&lt;MapObjects &gt;"
+        /// of their own. Load splices this file into every saved state. TextBuilder is swapped
+        /// temporarily because the write helpers always append to it.
         /// </summary>
         public static void SaveStaticObjects(Map map, string saveFileName)
         {
@@ -238,6 +242,11 @@ namespace DarkQuestSilverlight
             TextBuilder = intoBuilder;
             for (int a = 0; a < map.Areas.Count; ++a)
             {
+                if (a > 0)
+                {
+                    HelperWriteXmlBegin("MapObjects");
+                    HelperWriteXmlBeginChildren();
+                }
                 for (int c = 0; c < map.Areas[a].MapObjects.Count; ++c)
                 {
                     MapObject mapObject = map.Areas[a].MapObjects[c];
@@ -611,9 +620,10 @@ namespace DarkQuestSilverlight
                                 totalbuilder.Append(xmlTextMaps);
 
                                 string myKeyName = "<MapObjects >";
+                                // Each area's static objects go after that area's "<MapObjects >".
+                                string[] staticAreas = new string(xmlTextMapsStatic).Split(new string[] { myKeyName }, StringSplitOptions.None);
+                                int area = 0;
 
-                                // Finds the first "<MapObjects >" only, so static objects are
-                                // inserted into the first area alone.
                                 for (int i = 0; i < totalbuilder.Length - myKeyName.Length; ++i)
                                 {
                                     bool found = true;
@@ -627,8 +637,9 @@ namespace DarkQuestSilverlight
                                     }
                                     if (found)
                                     {
-                                        totalbuilder.Insert(i + myKeyName.Length, xmlTextMapsStatic);
-                                        break;
+                                        totalbuilder.Insert(i + myKeyName.Length, staticAreas[area]);
+                                        if (++area == staticAreas.Length)
+                                            break;
                                     }
                                 }
 
